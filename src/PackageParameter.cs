@@ -1,0 +1,10 @@
+namespace SetupBootstrapper
+{
+    namespace Includes
+    {
+        /// <summary>
+        /// Per-package option flags.
+        /// </summary>
+        public enum PackageParameter { disabled, fullui, upgrade, update, replace, hidden,mandatory };
+    }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Resources;
+using System.Windows.Forms;
+
+namespace SetupBootstrapper
+{
+	public class Run
+	{
+		private string baseDir;
+		private bool admin = false;
+		private ConfigLoader config;
+		private string runningExe;
+		private string bootstrap;
+
+		public Run(string baseDir, bool admin)
+		{
+			this.baseDir = baseDir;
+			this.admin = admin;
+            config = new ConfigLoader(this.baseDir);
+            config.SilentMode = false;
+			bootstrap = searchBootstrap;
+			// This must follow the bootstrap search, because the helper is chosen only when a
+			// helper path was found.
+			runningExe = prepareForDiskChange();
+			startSetup();
+		}
+
+		private string searchBootstrap
+		{
+			get
+			{
+				List<string> list = new List<string>();
+				list.Add("bootstrap.exe");
+				list.Add("Additional Content\\bootstrap.exe");
+				list.Add("Additional Content\\Installer Data\\bootstrap.exe");
+				foreach (string current in list)
+				{
+					if (File.Exists(Path.Combine(this.baseDir, current)))
+					{
+						string result = Path.Combine(this.baseDir, current);
+						return result;
+					}
+				}
+				return "";
+			}
+		}
+
+		private string prepareForDiskChange()
+		{
+			// The helper is only considered when the config lists at least one medium. An empty
+			// return means the wizard opens in this process.
+			if (this.config.Media.Count >= 1)
+			{
+				string text = Application.ExecutablePath;
+				DriveInfo driveInfo = new DriveInfo(text);
+				// When running from under the temp folder, the wizard always opens instead of the
+				// helper.
+				bool flag = text.Contains(Path.GetTempPath());
+				if (driveInfo.DriveType == DriveType.CDRom && !string.IsNullOrEmpty(this.bootstrap) && !flag)
+				{
+					return text;
+				}
+			}
+			return "";
+		}
+
+		private void startSetup()
+		{
+			if (string.IsNullOrEmpty(this.runningExe))
+			{
+				Application.EnableVisualStyles();
+				Application.SetCompatibleTextRenderingDefault(false);
+				if (this.admin)
+				{
+					Application.Run(new Admin_Form(this.baseDir, this.config));
+				}
+				else
+				{
+					Application.Run(new Setup_Form(this.baseDir, this.config));
+				}
+			}
+			else
+			{
+				System.Diagnostics.Process process = new System.Diagnostics.Process();
+				process.StartInfo.WorkingDirectory = Path.GetDirectoryName(this.runningExe);
+				process.StartInfo.FileName = this.bootstrap;
+				// The path is quoted so that a path with spaces stays one argument. Admin mode is
+				// passed on as a second argument.
+				process.StartInfo.Arguments = "\"" + this.runningExe + "\"";
+				if (this.admin)
+				{
+					process.StartInfo.Arguments += " admin";
+				}
+				process.StartInfo.CreateNoWindow = true;
+				process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+				// A failed start is ignored, and no wizard opens in that case.
+				try
+				{
+					process.Start();
+				}
+				catch (System.Exception)
+				{
+				}
+			}
+		}
+	}
+}
