@@ -96,11 +96,6 @@ namespace SetupBootstrapper
         #endregion
     }
     #endregion WINTRUST_FILE_INFO
-    enum AllocMethod
-    {
-        HGlobal,
-        CoTaskMem
-    };
 
     /// <summary>
     /// Owns one native pointer and frees it with the allocator named by the AllocMethod. The

@@ -23,6 +23,7 @@ namespace SetupBootstrapper
 
         private string sourcePath;
         private bool isCustomizable = false;
+        private string slmBin;
 
         readonly string name;
         long reportedDiskSpace;

@@ -16,11 +16,6 @@ using WixToolset.Dtf.Compression.Zip;
 
 namespace SetupBootstrapper
 {
-    public delegate void msiMessage(string message);
-    public delegate void msiStatus(string state, string actuator);
-    public delegate void msiError(string product, string error, string message, int errorCode);
-    public delegate void msiProgress(string[] progress);
-
     public abstract class MSIInstallation
     {
         public event msiStatus PackageStatusUpdate;
