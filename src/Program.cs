@@ -132,7 +132,7 @@ namespace SetupBootstrapper
                     }
                     else
                     {
-                        new SetupBootstrapper.Run(displayedText, admin);
+                        new SetupBootstrapper.RunApp(displayedText, admin, "");
                     }
                 }
             }

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace SetupBootstrapper
 {
-	public class Run
+	public class RunApp
 	{
 		private string baseDir;
 		private bool admin = false;
@@ -14,11 +14,11 @@ namespace SetupBootstrapper
 		private string runningExe;
 		private string bootstrap;
 
-		public Run(string baseDir, bool admin)
+		public RunApp(string baseDir, bool admin, string artifactInfoFile)
 		{
 			this.baseDir = baseDir;
 			this.admin = admin;
-            config = new ConfigLoader(this.baseDir);
+            config = new ConfigLoader(this.baseDir, artifactInfoFile, "");
             config.SilentMode = false;
 			bootstrap = searchBootstrap;
 			// This must follow the bootstrap search, because the helper is chosen only when a
@@ -74,7 +74,7 @@ namespace SetupBootstrapper
 				Application.SetCompatibleTextRenderingDefault(false);
 				if (this.admin)
 				{
-					Application.Run(new Admin_Form(this.baseDir, this.config));
+					new AdminWindow(this.baseDir, this.config).ShowDialog();
 				}
 				else
 				{
