@@ -184,7 +184,7 @@ namespace SetupBootstrapper
             else if (package is MSIGroup)
             {
                 MSIGroup package = this.package as MSIGroup;
-                foreach (MSIPackage superPackage in package.Packages(platform))
+                foreach (MSIPackage superPackage in package.MsiPackages(platform))
                 {
                     description = description + superPackage.Name + " " + rm.GetString("versionLabel") + " " + packageVersion(superPackage) + "\n";
                 }
@@ -212,7 +212,7 @@ namespace SetupBootstrapper
         /// </summary>
         private void initRadioButtons()
         {
-            if (package.Installstate == State.NotInstalled && !(package is MSPPackage))
+            if (package.Installstate == State.Absent && !(package is MSPPackage))
             {
                 //Install
                 groupBoxControlsY = groupBoxControlsY + 20;
@@ -314,9 +314,9 @@ namespace SetupBootstrapper
             this.radioIgnore.CheckedChanged += new System.EventHandler(this.radioIgnore_CheckedChanged);
             this.groupBox.Controls.Add(this.radioIgnore);
 
-            // An undefined request starts as Skip, so nothing is installed unless the user chooses
+            // An ignored request starts as Skip, so nothing is installed unless the user chooses
             // it.
-            if (package.Request == Request.ignore || package.Request == Request.undefined)
+            if (package.Request == Request.ignore)
             {
                 this.radioIgnore.Checked = true;
             }
@@ -326,7 +326,7 @@ namespace SetupBootstrapper
         {
             // Only a patch whose target product is not installed gets this hint label; the format
             // string takes the target product name.
-            if (package is MSPPackage && package.Installstate == State.NotInstalled)
+            if (package is MSPPackage && package.Installstate == State.Absent)
             {
                 MSPPackage package = this.package as MSPPackage;
                 groupBoxControlsY = groupBoxControlsY + 30;
@@ -457,11 +457,11 @@ namespace SetupBootstrapper
                 {
 
                     //package is nested in Install or Update request: we can not change anything!
-                    if (package.Installstate == State.NotInstalled || package.Installstate == State.Newer)
+                    if (package.Installstate == State.Absent || package.Installstate == State.Newer)
                     {
                         // Setting Checked here raises CheckedChanged, which re-enters this method;
                         // the nested call finishes the update before this one continues.
-                        if (package.Installstate == State.NotInstalled)
+                        if (package.Installstate == State.Absent)
                             radioInstall.Checked = true;
                         else if (package.Installstate == State.Newer)
                             radioUpdate.Checked = true;

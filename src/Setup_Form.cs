@@ -1,6 +1,3 @@
-using Microsoft.Deployment.WindowsInstaller;
-using Microsoft.Deployment.WindowsInstaller.Package;
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -16,6 +13,7 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
 using System.Windows.Forms;
+using System.Windows.Media.Imaging;
 namespace SetupBootstrapper
 {
     public class Setup_Form : Form
@@ -120,6 +118,7 @@ namespace SetupBootstrapper
             // The resource set is chosen by language suffix, e.g.
             // "SetupBootstrapper.Resources.Resources_jpn".
             rm = new ResourceManager("SetupBootstrapper.Resources.Resources" + setup.LangSuffix, Assembly.GetExecutingAssembly());
+            LocalizedMessages.Initialize(rm);
             lb_Wait.Text = rm.GetString("Progress_Descr");
 
             // Registered once here so that WndProc can compare incoming messages with this ID.
@@ -962,16 +961,32 @@ namespace SetupBootstrapper
         {
             if (setup.Config.WelcomePng != null)
             {
-                pb_Welcome.Image = setup.Config.WelcomePng;
+                pb_Welcome.Image = toBitmap(setup.Config.WelcomePng);
             }
             if (setup.Config.InstallPng != null)
             {
-                pb_Install.Image = setup.Config.InstallPng;
+                pb_Install.Image = toBitmap(setup.Config.InstallPng);
             }
             if (setup.Config.BackgroundPng != null)
             {
-                this.BackgroundImage = setup.Config.BackgroundPng;
+                this.BackgroundImage = toBitmap(setup.Config.BackgroundPng);
             }
+        }
+        /// <summary>
+        /// The configuration holds WPF images; the form shows them as System.Drawing bitmaps.
+        /// </summary>
+        private static Bitmap toBitmap(BitmapImage image)
+        {
+            if (image == null)
+            {
+                return null;
+            }
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(image));
+            // The stream stays open, as a Bitmap needs its stream for its whole lifetime.
+            MemoryStream stream = new MemoryStream();
+            encoder.Save(stream);
+            return new Bitmap(stream);
         }
         private void getTextStrings()
         {
@@ -1079,9 +1094,9 @@ namespace SetupBootstrapper
                     customSelections.Add(new CustomSelectionForm(setup.MainGroup, y, rm, setup.SharedDir, toolTip, this.CreateGraphics(), setup.SelectedPlatform));
                     y += 20;
                 }
-                foreach (MSIPackage msi in setup.UngroupedMsiPackages.Packages(setup.SelectedPlatform))
+                foreach (ICustomizable msi in setup.UngroupedMsiPackages.Packages(setup.SelectedPlatform))
                 {
-                    if (!setup.Config.Hidden.Contains(Path.GetFileName(msi.PackageFile)))
+                    if (!setup.Config.Hidden.Contains(Path.GetFileName(((WindowsInstallerPackage)msi).PackageFile)))
                     {
                         customSelections.Add(new CustomSelectionForm(msi, y, rm, setup.SharedDir, toolTip, this.CreateGraphics(), setup.SelectedPlatform));
                         y += 20;
@@ -1253,11 +1268,11 @@ namespace SetupBootstrapper
         /// Returns true to continue with the inserted disk. Cancel goes through btn_Cancel, which
         /// still asks for confirmation, and false is returned either way.
         /// </summary>
-        private bool media_DiskChange(string volumeLabel, string packageName, string driveLetter, Bitmap diskPicture)
+        private bool media_DiskChange(string volumeLabel, string packageName, string driveLetter, BitmapImage diskPicture)
         {
             // Runs before the prompt, while the current disk is still in the drive.
             setup.CopyDocumentsToTemp();
-            DiskChange_Form media_DiskChange_Form = new DiskChange_Form(rm, packageName, volumeLabel, driveLetter, diskPicture);
+            DiskChange_Form media_DiskChange_Form = new DiskChange_Form(rm, packageName, volumeLabel, driveLetter, toBitmap(diskPicture));
             media_DiskChange_Form.ShowDialog(this);
             switch (media_DiskChange_Form.Result)
             {
@@ -1280,7 +1295,7 @@ namespace SetupBootstrapper
             }
             // The error argument is a resource key, and its localized text takes the package name
             // as {0}.
-            String errorStr = string.Format(rm.GetString(error), name);
+            String errorStr = string.Format(rm.GetString(error) ?? error, name);
             lb_State.Text = errorStr;
             MessageBox.Show(errorStr + "\r\n" + message + "\r\n" + rm.GetString("errorCode") + " " + errorCode.ToString(), errorStr, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
@@ -1364,7 +1379,8 @@ namespace SetupBootstrapper
                 // Keeps only the text after the last separator. The +2 is the length of both
                 // separators set in Setup_Form_Load (". " and "。 "), so a separator of another
                 // length needs this offset changed.
-                message = message.Substring(message.LastIndexOf(messageSplit) + 2);
+                if (message.Contains(messageSplit))
+                    message = message.Substring(message.LastIndexOf(messageSplit) + 2);
                 message = message.Replace('>', ' ');
                 // An empty remainder leaves the previous message on screen.
                 if(message != "")
@@ -1375,7 +1391,7 @@ namespace SetupBootstrapper
         }
         private void package_MsiStatusUpdate(string status, string name)
         {
-            lb_State.Text = rm.GetString(status) +" " + name;
+            lb_State.Text = LocalizedMessages.Resolve(status) +" " + name;
         }
         /// <summary>
         /// Rebuilds the pre-install summary in pn_installationList. Each non-empty request kind
@@ -1652,40 +1668,17 @@ namespace SetupBootstrapper
             customSelections[selectedCustomSelection].GroupBoxShow();
         }
         /// <summary>
-        /// The button acts as Finish once its text equals the btn_Finish resource. The finish steps
-        /// run in order: activation, finish document, download readme. The log is then disposed
+        /// The button acts as Finish once its text equals the btn_Finish resource. Finish opens the
+        /// finish document when it is checked. The log is then disposed
         /// before OpenFile, and the form is disposed.
         /// </summary>
         private void btn_Cancel_Click(object sender, EventArgs e)
         {
             if (btn_Cancel.Text == rm.GetString("btn_Finish"))
             {
-                if (cb_guidedActivation.Checked)
-                {
-                    Process elc_process = new Process();
-                    elc_process.StartInfo.WorkingDirectory = Path.GetDirectoryName(setup.Config.Elc);
-                    elc_process.StartInfo.FileName = setup.Config.Elc;
-                    elc_process.StartInfo.Arguments = "-GuidedActivation";
-                    try
-                    {
-                        elc_process.Start();
-                    }
-                    catch (Exception) { }
-                }
                 if(cb_openDoc.Checked)
                 {
                     setup.Config.FinishDocument.Open(null);
-                }
-                if ((setup.Config.DownloadReadme != null) && showDownloadReadme)
-                {
-                    string driveLetter = "";
-                    // The readme opens from the root of the last medium's NewPath. With no media
-                    // or no path, it gets an empty drive string.
-                    if ((setup.Config.Media.Count >= 1) && (!string.IsNullOrEmpty(setup.Config.Media[setup.Config.Media.Count - 1].NewPath)))
-                    {
-                        driveLetter = Path.GetPathRoot(setup.Config.Media[setup.Config.Media.Count - 1].NewPath);
-                    }
-                    setup.Config.DownloadReadme.Open(driveLetter);
                 }
                 setup.InstallLog.Dispose();
                 setup.OpenFile();
@@ -1886,16 +1879,6 @@ namespace SetupBootstrapper
                     btn_Cancel.Text = rm.GetString("btn_Finish");
                     btn_Next.Enabled = false;
                     btn_Back.Enabled = false;
-                    if (setup.Config.Guidedactivation && setup.Config.Elc != "")
-                    {
-                        cb_guidedActivation.Show();
-                        // Activation is preselected only when the first package for the platform
-                        // reports Request.done and State.Same.
-                        if (setup.Config.GaActivated && setup.UngroupedMsiPackages.Packages(setup.SelectedPlatform)[0].Request == Request.done && setup.UngroupedMsiPackages.Packages(setup.SelectedPlatform)[0].Installstate == State.Same)
-                        {
-                            cb_guidedActivation.Checked = true;
-                        }
-                    }
                     if (setup.Config.FinishDocument.Valid && setup.Config.FinishDocument.PdfReaderInstalled)
                     {
                         // The finish document is preselected only when something was installed.
@@ -2010,10 +1993,9 @@ namespace SetupBootstrapper
         {
             if (pn_Customize.Visible && btn_Next != null)
             {
-                // Downloads are offered when packages can be downloaded, or when a bootstrap
-                // downloader is configured and has not yet succeeded. All panel controls are
+                // Downloads are offered when packages can be downloaded. All panel controls are
                 // hidden while the prompt and download run, and showCustomize shows them again.
-                if (setup.DownloadPackagesAvailable || (setup.Config.DownloadID != null && setup.Config.BootstrapDownloader != "" && downloadResult != DownloadState.Success))
+                if (setup.DownloadPackagesAvailable)
                 {
                     foreach (Control control in pn_Customize.Controls)
                     {
@@ -2106,14 +2088,6 @@ namespace SetupBootstrapper
                     downloader.CompletedownloadProgessUpdate += new completeDownloadProgress(setup_CompletedownloadProgessUpdate);
                     downloader.DownloadReady += new downloadReady(setup_DownloadReady);
                     downloader.StartDownload();
-                }
-                else if (setup.Config.DownloadID != null && setup.Config.BootstrapDownloader != "")
-                {
-                    bootstrapDownloader = new BootstrapDownloader(setup.SelectedPlatform, setup.Config.BootstrapDownloader, setup.Config.DownloadID);
-                    bootstrapDownloader.CompletedownloadProgessUpdate += new completeDownloadProgress(bootstrapDownloader_CompletedownloadProgessUpdate);
-                    bootstrapDownloader.DownloadReady += new downloadReady(bootstrapDownloader_DownloadReady);
-                    downloadFolder = bootstrapDownloader.DownloadFolder;
-                    bootstrapDownloader.StartDownload();
                 }
             }
             else
@@ -2253,7 +2227,7 @@ namespace SetupBootstrapper
                 {
                     billboardInd = 0;
                 }
-                pb_Install.Image = setup.Config.Billboards.Keys.ToList()[billboardInd];
+                pb_Install.Image = toBitmap(setup.Config.Billboards.Keys.ToList()[billboardInd]);
                 timerBillboard.Interval = (setup.Config.Billboards.Values.ToList()[billboardInd]) * 1000;
                 billboardInd++;
             }
