@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Management.Automation;
-using System.Management.Automation.Runspaces;
 
 namespace SetupBootstrapper
 {
