@@ -34,6 +34,7 @@ namespace SetupBootstrapper
                 Marshal.StructureToPtr(wintrust_action_generic_verify_v2, pGuid, true);
                 Marshal.StructureToPtr(data, pData, true);
                 result = WinVerifyTrust(IntPtr.Zero, pGuid, pData);
+                data.Dispose();
             }
             return result;
         }

@@ -1,5 +1,61 @@
+using System;
+using System.Runtime.InteropServices;
+
 namespace SetupBootstrapper
 {
+    /// <summary>
+    /// The WINTRUST_DATA that WinVerifyTrust reads, fields in native order. It checks one file with
+    /// no UI; pFile holds a native copy of the file info, freed by Dispose after the call.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct WINTRUST_DATA : IDisposable
+    {
+        public UInt32 cbStruct;
+        public IntPtr pPolicyCallbackData;
+        public IntPtr pSIPClientData;
+        public UiChoice dwUIChoice;
+        public RevocationCheckFlags fdwRevocationChecks;
+        public UnionChoice dwUnionChoice;
+        public IntPtr pFile;
+        public StateAction dwStateAction;
+        public IntPtr hWVTStateData;
+        public IntPtr pwszURLReference;
+        public TrustProviderFlags dwProvFlags;
+        public UIContext dwUIContext;
+        public IntPtr pSignatureSettings;
+
+        public WINTRUST_DATA(WINTRUST_FILE_INFO fileInfo)
+        {
+            cbStruct = (UInt32)Marshal.SizeOf(typeof(WINTRUST_DATA));
+            pPolicyCallbackData = IntPtr.Zero;
+            pSIPClientData = IntPtr.Zero;
+            dwUIChoice = UiChoice.NoUI;
+            fdwRevocationChecks = RevocationCheckFlags.None;
+            dwUnionChoice = UnionChoice.File;
+            pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+            Marshal.StructureToPtr(fileInfo, pFile, false);
+            dwStateAction = StateAction.Ignore;
+            hWVTStateData = IntPtr.Zero;
+            pwszURLReference = IntPtr.Zero;
+            dwProvFlags = TrustProviderFlags.Safer;
+            dwUIContext = UIContext.Execute;
+            pSignatureSettings = IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// Frees the native file info, the path string it points to included.
+        /// </summary>
+        public void Dispose()
+        {
+            if (pFile != IntPtr.Zero)
+            {
+                Marshal.DestroyStructure(pFile, typeof(WINTRUST_FILE_INFO));
+                Marshal.FreeHGlobal(pFile);
+                pFile = IntPtr.Zero;
+            }
+        }
+    }
+
     /// <summary>
     /// These values are passed to native trust verification, so each number must match what the
     /// native side expects, not just the name.
