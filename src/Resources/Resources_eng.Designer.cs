@@ -229,15 +229,45 @@ namespace SetupBootstrapper.Resources {
             }
         }
         
+        internal static string cb_feature {
+            get {
+                return ResourceManager.GetString("cb_feature", resourceCulture);
+            }
+        }
+        
         internal static string cb_installScript {
             get {
                 return ResourceManager.GetString("cb_installScript", resourceCulture);
             }
         }
         
+        internal static string cb_intune {
+            get {
+                return ResourceManager.GetString("cb_intune", resourceCulture);
+            }
+        }
+        
+        internal static string cb_intune_json {
+            get {
+                return ResourceManager.GetString("cb_intune_json", resourceCulture);
+            }
+        }
+        
+        internal static string cb_intunewin {
+            get {
+                return ResourceManager.GetString("cb_intunewin", resourceCulture);
+            }
+        }
+        
         internal static string cb_LaunchElc {
             get {
                 return ResourceManager.GetString("cb_LaunchElc", resourceCulture);
+            }
+        }
+        
+        internal static string cb_msi {
+            get {
+                return ResourceManager.GetString("cb_msi", resourceCulture);
             }
         }
         
@@ -301,9 +331,27 @@ namespace SetupBootstrapper.Resources {
             }
         }
         
+        internal static string download_completed {
+            get {
+                return ResourceManager.GetString("download_completed", resourceCulture);
+            }
+        }
+        
+        internal static string download_intune {
+            get {
+                return ResourceManager.GetString("download_intune", resourceCulture);
+            }
+        }
+        
         internal static string errorCode {
             get {
                 return ResourceManager.GetString("errorCode", resourceCulture);
+            }
+        }
+        
+        internal static string execution_exception {
+            get {
+                return ResourceManager.GetString("execution_exception", resourceCulture);
             }
         }
         
@@ -313,9 +361,27 @@ namespace SetupBootstrapper.Resources {
             }
         }
         
+        internal static string FilesInUse_Text {
+            get {
+                return ResourceManager.GetString("FilesInUse_Text", resourceCulture);
+            }
+        }
+        
+        internal static string FilesInUse_Title {
+            get {
+                return ResourceManager.GetString("FilesInUse_Title", resourceCulture);
+            }
+        }
+        
         internal static string installation_failed {
             get {
                 return ResourceManager.GetString("installation_failed", resourceCulture);
+            }
+        }
+        
+        internal static string IntuneSettingsText {
+            get {
+                return ResourceManager.GetString("IntuneSettingsText", resourceCulture);
             }
         }
         
@@ -745,6 +811,12 @@ namespace SetupBootstrapper.Resources {
             }
         }
         
+        internal static string statReboot {
+            get {
+                return ResourceManager.GetString("statReboot", resourceCulture);
+            }
+        }
+        
         internal static string statReinstall {
             get {
                 return ResourceManager.GetString("statReinstall", resourceCulture);
@@ -760,6 +832,12 @@ namespace SetupBootstrapper.Resources {
         internal static string statUpdate {
             get {
                 return ResourceManager.GetString("statUpdate", resourceCulture);
+            }
+        }
+        
+        internal static string tab_Customize {
+            get {
+                return ResourceManager.GetString("tab_Customize", resourceCulture);
             }
         }
         
