@@ -120,9 +120,9 @@ namespace SetupBootstrapper
                 // empty string.
                 if (lm.Request == Request.done)
                 {
-                    // The package is run from the Library Manager folder under the admin path,
-                    // e.g. C:\Admin\Library Manager\pkg.exe for AdminTargetPath C:\Admin.
-                    string admin = "\"" + Path.Combine(lm.AdminTargetPath, "Library Manager", Path.GetFileName(lm.PackageFile)) + "\"";
+                    // The content tool is run from the Library Manager folder under the admin path,
+                    // e.g. C:\Admin\Library Manager\tool.exe for AdminTargetPath C:\Admin.
+                    string admin = "\"" + Path.Combine(lm.AdminTargetPath, "Library Manager", Path.GetFileName(lm.SLMBin)) + "\"";
                     // Each entry ends with CRLF, so a non-empty result ends with a line break.
                     lmBatchAddin += admin + " \"" + lm.AdminTargetPath + "\" -unattended -autoclose -supportold -copyto \"" + lm.DefaultTargetPath + "\"" + "\r\n";
                 }

@@ -14,7 +14,7 @@ namespace SetupBootstrapper
     public class Document
     {
         private static readonly string[] kinds = { "ReadMe", "Manual", "NewFeatures", "VersionHistory", "QuickStart" };
-        private readonly string docFile;
+        private string docFile;
 
         public Document(string path)
         {
@@ -56,6 +56,20 @@ namespace SetupBootstrapper
                 kind = "Manual";
             }
             return rm.GetString((type == DocumentType.button ? "bt_open_" : "cb_open_") + kind);
+        }
+
+        /// <summary>
+        /// Uses a copy in the temp folder from now on, so that the document stays at hand when its
+        /// disk is changed.
+        /// </summary>
+        public void CopyToTemp()
+        {
+            string copy = Path.Combine(Path.GetTempPath(), Path.GetFileName(docFile));
+            if (Valid && docFile != copy)
+            {
+                File.Copy(docFile, copy, true);
+                docFile = copy;
+            }
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace SetupBootstrapper
 
         public event closeSLM CloseSLM;
         public string AdminTargetPath { get; set; }
-        public string SLMBin { set { slmBin = value; } }
+        public string SLMBin { get { return slmBin; } set { slmBin = value; } }
         public List<MSIFeature> SelectionFeatures
         {
             get
@@ -61,6 +61,7 @@ namespace SetupBootstrapper
             this.DefaultTargetPath = defaultTargetPath;
             this.name = name;
             this.reportedDiskSpace = 0;
+            this.customDirs = new List<CustomDir>();
         }
         public void getArchiveInfo(Log log)
         {

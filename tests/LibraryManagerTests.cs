@@ -1,0 +1,109 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace SetupBootstrapper.Tests
+{
+    /// <summary>
+    /// LibraryManager with the content tool stand-in, signed by a test CA that only
+    /// WINTRUST_CA_FILE trusts; the tool keeps its libraries under CONTENT_LIBRARY_ROOT.
+    /// </summary>
+    public class LibraryManagerTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        private readonly string content;
+        private readonly string tool;
+        private readonly Log log;
+
+        public LibraryManagerTests()
+        {
+            content = Path.Combine(dir, "Strings");
+            Directory.CreateDirectory(content);
+            File.WriteAllBytes(Path.Combine(content, "a.bin"), new byte[3000]);
+            File.WriteAllBytes(Path.Combine(content, "b.bin"), new byte[1000]);
+            tool = Path.Combine(dir, "Library Manager", "Cytador Library Manager.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(tool));
+            File.Copy(typeof(LibraryManagerTool.Program).Assembly.Location, Path.Combine(dir, "unsigned.exe"));
+            File.WriteAllText(Path.Combine(dir, "ext.cnf"), "extendedKeyUsage=codeSigning\n");
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 2 -subj /CN=TestCA -addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign");
+            Run("openssl", "req -newkey rsa:2048 -nodes -keyout cs.key -out cs.csr -subj /CN=TestSigner");
+            Run("openssl", "x509 -req -in cs.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out cs.crt -days 2 -extfile ext.cnf");
+            Run("osslsigncode", "sign -certs cs.crt -key cs.key -in unsigned.exe -out \"" + tool + "\"");
+            Environment.SetEnvironmentVariable("WINTRUST_CA_FILE", Path.Combine(dir, "ca.crt"));
+            Environment.SetEnvironmentVariable("CONTENT_LIBRARY_ROOT", Path.Combine(dir, "root"));
+            log = new Log("lm", Path.Combine(dir, "log", "setup.log"), false);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("WINTRUST_CA_FILE", null);
+            Environment.SetEnvironmentVariable("CONTENT_LIBRARY_ROOT", null);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ArchiveInfoGivesStateSizeAndDefaultPath()
+        {
+            LibraryManager library = Library(tool);
+            Assert.Equal(State.Absent, library.Installstate);
+            Assert.Equal(4000, library.NecessaryDiskSpace);
+            Assert.Equal(Path.Combine(dir, "root", "libraries").ToLower(), library.DefaultTargetPath);
+            Assert.Equal(Request.install, library.Request);
+        }
+
+        [Fact]
+        public void InstallCopiesTheContentAndUninstallRemovesIt()
+        {
+            LibraryManager library = Library(tool);
+            Assert.True(library.RunInstallation(false, false));
+            Assert.Equal(Request.done, library.Request);
+            Assert.Equal(3000, new FileInfo(Path.Combine(library.DefaultTargetPath, "a.bin")).Length);
+            Assert.Equal("complete", File.ReadLines(Path.Combine(dir, "log", "Strings_progress.log")).Last());
+            Assert.Equal(State.Same, Library(tool).Installstate);
+
+            File.WriteAllBytes(Path.Combine(content, "a.bin"), new byte[3500]);
+            LibraryManager changed = Library(tool);
+            Assert.Equal(State.Newer, changed.Installstate);
+            Assert.Equal(Request.update, changed.Request);
+
+            changed.SetRequest(Request.uninstall);
+            Assert.True(changed.RunInstallation(false, false));
+            Assert.False(File.Exists(Path.Combine(library.DefaultTargetPath, "b.bin")));
+            Assert.Equal(State.Absent, Library(tool).Installstate);
+        }
+
+        [Fact]
+        public void UntrustedToolLeavesTheLibraryUnknownAndInstallFails()
+        {
+            LibraryManager library = Library(Path.Combine(dir, "unsigned.exe"));
+            Assert.Equal(State.Unknown, library.Installstate);
+            Assert.Equal(Request.ignore, library.Request);
+            library.SetRequest(Request.install);
+            Assert.False(library.RunInstallation(false, false));
+            Assert.Equal(Request.failure, library.Request);
+        }
+
+        private LibraryManager Library(string bin)
+        {
+            LibraryManager library = new LibraryManager("Strings", content, "", "", null);
+            library.NewMsiMessage += message => { };
+            library.MsiProgessUpdate += messages => { };
+            library.SLMBin = bin;
+            library.getArchiveInfo(log);
+            return library;
+        }
+
+        private void Run(string file, string arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(file, arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
+            using (Process process = Process.Start(start))
+            {
+                string error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + error);
+            }
+        }
+    }
+}
