@@ -94,8 +94,7 @@ namespace SetupBootstrapper
         public bool Win64 { get { return Environment.Is64BitOperatingSystem; } }
         public string SelectedPlatform { get { return selectedPlatform; } }
         /// <summary>
-        /// The packages outside Setup.xml's groups and the content libraries outside them; null
-        /// until GetMsiPackages has run.
+        /// The MSI packages outside Setup.xml's groups; null until GetMsiPackages has run.
         /// </summary>
         public MSIGroup UngroupedMsiPackages { get { return ungrouped; } }
         /// <summary>
@@ -151,7 +150,6 @@ namespace SetupBootstrapper
             if (ungrouped == null)
             {
                 ungrouped = new MSIGroup("ungrouped", "all");
-                Config.LibraryManagers.ForEach(ungrouped.AddLibraryManager);
                 libraries = LibraryManagers;
             }
             Config.ArtifactInfo.UnpackPackages();
@@ -358,7 +356,14 @@ namespace SetupBootstrapper
         {
             Directory.CreateDirectory(path);
             intuneSource = Config.ArtifactInfo.DownloadedPackages.Count > 0 ? Path.Combine(Path.GetTempPath(), "IntuneSource", Guid.NewGuid().ToString("N")) : baseDir;
-            return hook(new IntuneBuilder(new IntuneBuilder.IntuneWinBuildOptions { Source_folder = intuneSource, Setup_file = setupFile, Output_file = Path.Combine(path, Title + ".intunewin"), App_name = Title }));
+            IntuneBuilder.IntuneWinBuildOptions options = new IntuneBuilder.IntuneWinBuildOptions
+            {
+                Source_folder = intuneSource,
+                Setup_file = setupFile,
+                Output_file = Path.Combine(path, Title + ".intunewin"),
+                App_name = Title
+            };
+            return hook(new IntuneBuilder(options));
         }
 
         /// <summary>
@@ -461,7 +466,8 @@ namespace SetupBootstrapper
 
         private List<ICustomizable> packagesToRun()
         {
-            return allGroups().SelectMany(g => g.Packages(selectedPlatform)).Concat(MspPackages).Where(p => runs(p.Request)).Distinct()
+            return allGroups().SelectMany(g => g.Packages(selectedPlatform)).Concat(Config.LibraryManagers).Concat(MspPackages)
+                .Where(p => runs(p.Request)).Distinct()
                 .OrderBy(p => p.Request != Request.uninstall).ThenBy(p => p.Request == Request.uninstall ? -p.InstallPrio : p.InstallPrio).ToList();
         }
 

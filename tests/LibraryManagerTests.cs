@@ -75,6 +75,22 @@ namespace SetupBootstrapper.Tests
         }
 
         [Fact]
+        public void AdminInstallLaysOutContentAndToolForTheBatchFile()
+        {
+            LibraryManager library = Library(tool);
+            library.AdminTargetPath = Path.Combine(dir, "admin");
+            library.SetRequest(Request.adminInstall);
+            Assert.True(library.RunInstallation(false, false));
+            Assert.True(File.Exists(Path.Combine(dir, "admin", "a.bin")));
+            BatchFile batch = new BatchFile("Product", BatchFileType.Install) { TargetPath = Path.Combine(dir, "batch") };
+            Assert.True(batch.Create(new System.Collections.Generic.List<string>(), new System.Collections.Generic.List<LibraryManager> { library }));
+            string line = Directory.GetFiles(Path.Combine(dir, "batch")).SelectMany(File.ReadAllLines).Single(l => l.Contains("-copyto"));
+            string run = line.Substring(1, line.IndexOf('"', 1) - 1);
+            Assert.Equal(Path.Combine(dir, "admin", "Library Manager", "Cytador Library Manager.exe"), run);
+            Assert.True(File.Exists(run));
+        }
+
+        [Fact]
         public void UntrustedToolLeavesTheLibraryUnknownAndInstallFails()
         {
             LibraryManager library = Library(Path.Combine(dir, "unsigned.exe"));
