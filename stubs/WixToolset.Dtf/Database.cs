@@ -44,10 +44,7 @@ namespace WixToolset.Dtf.WindowsInstaller
         /// <summary>
         /// The summary information of the database.
         /// </summary>
-        public SummaryInfo SummaryInfo
-        {
-            get { return summaryInfo ?? (summaryInfo = new SummaryInfo(this, false)); }
-        }
+        public SummaryInfo SummaryInfo { get { return summaryInfo ?? (summaryInfo = new SummaryInfo(this, false)); } }
 
         /// <summary>
         /// Whether the table exists in the database (and is not a temporary one).
@@ -158,10 +155,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             }
         }
 
-        public void Dispose()
-        {
-            Close();
-        }
+        public void Dispose() { Close(); }
     }
 
     /// <summary>
@@ -181,10 +175,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             this.args = args;
         }
 
-        public void Execute()
-        {
-            Execute(args);
-        }
+        public void Execute() { Execute(args); }
 
         /// <summary>
         /// Runs the query with the record's fields bound to the '?' markers.
@@ -242,10 +233,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             }
         }
 
-        public void Dispose()
-        {
-            Close();
-        }
+        public void Dispose() { Close(); }
     }
 
     /// <summary>
@@ -274,10 +262,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             Handle = handle;
         }
 
-        public int FieldCount
-        {
-            get { return (int)Native.libmsi_record_get_field_count(Handle); }
-        }
+        public int FieldCount { get { return (int)Native.libmsi_record_get_field_count(Handle); } }
 
         /// <summary>
         /// The field value: null, an int for integer columns, else a string.
@@ -432,9 +417,6 @@ namespace WixToolset.Dtf.WindowsInstaller
             }
         }
 
-        public void Dispose()
-        {
-            Close();
-        }
+        public void Dispose() { Close(); }
     }
 }

@@ -103,8 +103,6 @@ namespace WixToolset.Dtf.WindowsInstaller
     {
         private readonly int errorCode;
 
-        public InstallerException() : this(0, null) { }
-
         public InstallerException(string msg) : this(0, msg) { }
 
         public InstallerException(string msg, Exception innerException) : base(msg, innerException) { }
@@ -117,15 +115,7 @@ namespace WixToolset.Dtf.WindowsInstaller
         /// <summary>
         /// The Windows Installer error number (1603, 1605, 1619...), 0 when none.
         /// </summary>
-        public int ErrorCode
-        {
-            get { return errorCode; }
-        }
-
-        public override string Message
-        {
-            get { return errorCode == 0 ? base.Message : base.Message + " (error " + errorCode + ")"; }
-        }
+        public int ErrorCode { get { return errorCode; } }
     }
 
     /// <summary>
@@ -135,9 +125,5 @@ namespace WixToolset.Dtf.WindowsInstaller
     public class InstallCanceledException : InstallerException
     {
         public InstallCanceledException() : base(1602, "User cancelled installation.") { }
-
-        public InstallCanceledException(string msg) : base(1602, msg) { }
-
-        public InstallCanceledException(string msg, Exception innerException) : base(msg, innerException) { }
     }
 }

@@ -11,6 +11,7 @@ namespace WixToolset.Dtf.WindowsInstaller
         private const string Msi = "libmsi.so.0";
         private const string GObject = "libgobject-2.0.so.0";
         private const string GLib = "libglib-2.0.so.0";
+        private const string Gsf = "libgsf-1.so.114";
 
         [DllImport(Msi)] internal static extern IntPtr libmsi_database_new(byte[] path, uint flags, byte[] persist, out IntPtr error);
         [DllImport(Msi)] internal static extern bool libmsi_database_is_table_persistent(IntPtr db, byte[] table, out IntPtr error);
@@ -31,6 +32,21 @@ namespace WixToolset.Dtf.WindowsInstaller
         [DllImport(Msi)] internal static extern int libmsi_summary_info_get_property_type(IntPtr si, int prop, out IntPtr error);
         [DllImport(Msi)] internal static extern IntPtr libmsi_summary_info_get_string(IntPtr si, int prop, out IntPtr error);
         [DllImport(Msi)] internal static extern int libmsi_summary_info_get_int(IntPtr si, int prop, out IntPtr error);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_input_stdio_new(byte[] filename, out IntPtr error);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_infile_msole_new(IntPtr source, out IntPtr error);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_infile_child_by_name(IntPtr infile, byte[] name);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_infile_child_by_index(IntPtr infile, int i);
+        [DllImport(Gsf)] internal static extern int gsf_infile_num_children(IntPtr infile);
+        [DllImport(Gsf)] internal static extern bool gsf_infile_msole_get_class_id(IntPtr infile, byte[] classId);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_input_name(IntPtr input);
+        [DllImport(Gsf)] internal static extern long gsf_input_size(IntPtr input);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_input_read(IntPtr input, UIntPtr count, byte[] buffer);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_output_stdio_new(byte[] filename, out IntPtr error);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_outfile_msole_new(IntPtr sink);
+        [DllImport(Gsf)] internal static extern bool gsf_outfile_msole_set_class_id(IntPtr outfile, byte[] classId);
+        [DllImport(Gsf)] internal static extern IntPtr gsf_outfile_new_child(IntPtr outfile, IntPtr name, bool isDir);
+        [DllImport(Gsf)] internal static extern bool gsf_output_write(IntPtr output, UIntPtr count, byte[] data);
+        [DllImport(Gsf)] internal static extern bool gsf_output_close(IntPtr output);
         [DllImport(GObject)] internal static extern void g_object_unref(IntPtr obj);
         [DllImport(GLib)] internal static extern void g_free(IntPtr mem);
         [DllImport(GLib)] internal static extern void g_error_free(IntPtr error);
