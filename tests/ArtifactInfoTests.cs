@@ -1,30 +1,19 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
+using System.Xml.Linq;
 using SetupBootstrapper.Includes;
 using Xunit;
 
 namespace SetupBootstrapper.Tests
 {
-    /// <summary>
-    /// The artifact info that Setup reads its downloaded packages from and fills the Intune
-    /// source folder with.
-    /// </summary>
     public class ArtifactInfoTests : IDisposable
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "artifacttests_" + Guid.NewGuid().ToString("N"));
 
         public ArtifactInfoTests()
         {
-            Directory.CreateDirectory(Path.Combine(dir, "zip"));
-            File.WriteAllText(Path.Combine(dir, "App.msi"), "msi");
-            File.WriteAllText(Path.Combine(dir, "zip", "Inner.msi"), "inner");
-            ZipFile.CreateFromDirectory(Path.Combine(dir, "zip"), Path.Combine(dir, "Bundle.zip"));
-            File.WriteAllText(Path.Combine(dir, "artifactinfo.xml"), "<installer-infos><artifacts>"
-                + "<artifact file-format=\"msi\" download-output-path=\"" + Path.Combine(dir, "App.msi") + "\" hidden=\"True\" upgrade=\"false\" />"
-                + "<artifact file-format=\"zip\" download-output-path=\"" + Path.Combine(dir, "Bundle.zip") + "\" />"
-                + "</artifacts></installer-infos>");
+            Directory.CreateDirectory(Path.Combine(dir, "downloads"));
         }
 
         public void Dispose()
@@ -32,19 +21,60 @@ namespace SetupBootstrapper.Tests
             Directory.Delete(dir, true);
         }
 
-        [Fact]
-        public void PackagesAreUnpackedListedAndSaved()
+        private string write(string name, string text = "")
         {
-            ArtifactInfo info = new ArtifactInfo(Path.Combine(dir, "artifactinfo.xml"));
-            info.UnpackPackages();
-            Assert.Equal(new[] { "App.msi", "Inner.msi" }, info.GetPackages(".msi").Select(Path.GetFileName));
-            Assert.Equal(new[] { "App.msi" }, info.ParameterList(PackageParameter.hidden, true));
-            Assert.Equal(new[] { "App.msi" }, info.ParameterList(PackageParameter.upgrade, false));
+            string file = Path.Combine(dir, "downloads", name);
+            File.WriteAllText(file, text);
+            return file;
+        }
 
-            Assert.True(info.SavePackages(Path.Combine(dir, "source")));
-            Assert.Equal("inner", File.ReadAllText(Path.Combine(dir, "source", "Installer", "Bundle", "Inner.msi")));
-            string setupXml = File.ReadAllText(Path.Combine(dir, "source", "Installer Data", "setup.xml"));
-            Assert.Contains("<msiPackage file=\"App.msi\" hidden=\"true\" upgrade=\"false\" />", setupXml);
+        private ArtifactInfo read()
+        {
+            string main = write("Main.msi");
+            string patch = write("Fix.msp");
+            string hidden = write(".Hidden.msi");
+            string redist = write("vc_redist.x64.exe");
+            string xml = Path.Combine(dir, "artifactinfo.xml");
+            File.WriteAllText(xml,
+                "<installer-infos><original-installer-path>" + dir + "</original-installer-path>" +
+                "<selected-platform>Win64</selected-platform><artifacts>" +
+                "<artifact file-format=\"msi\" download-output-path=\"" + main + "\" hidden=\"TRUE\" mandatory=\"false\"/>" +
+                "<artifact file-format=\"msp\" download-output-path=\"" + patch + "\"/>" +
+                "<artifact file-format=\"msi\" download-output-path=\"" + hidden + "\"/>" +
+                "<artifact file-format=\"exe\" download-output-path=\"" + redist + "\"/>" +
+                "<artifact file-format=\"msi\" download-output-path=\"" + Path.Combine(dir, "gone.msi") + "\"/>" +
+                "</artifacts></installer-infos>");
+            return new ArtifactInfo(xml);
+        }
+
+        [Fact]
+        public void Reading_TakesPackagesPlatformAndPrerun()
+        {
+            ArtifactInfo info = read();
+
+            Assert.Equal(dir, info.Basedir);
+            Assert.Equal("x64", info.Platform);
+            Assert.Equal(new[] { "Main.msi", "Fix.msp" }, info.DownloadedPackages.Select(p => Path.GetFileName(p.PackageFile)));
+            Assert.EndsWith("vc_redist.x64.exe", info.Prerun);
+            Assert.Equal(new[] { "Main.msi" }, info.ParameterList(PackageParameter.hidden, true));
+            Assert.Empty(info.ParameterList(PackageParameter.mandatory, true));
+            Assert.True(info.isDownloaded(Path.Combine("elsewhere", "MAIN.msi")));
+        }
+
+        [Fact]
+        public void SavePackages_WritesTheDeployableLayout()
+        {
+            ArtifactInfo info = read();
+            string target = Path.Combine(dir, "intune");
+
+            Assert.True(info.SavePackages(target));
+
+            Assert.True(File.Exists(Path.Combine(target, "Installer", "Main.msi")));
+            Assert.True(File.Exists(Path.Combine(target, "Installer", "Fix.msp")));
+            Assert.True(File.Exists(Path.Combine(target, Path.GetFileName(typeof(ArtifactInfo).Assembly.Location))));
+            XElement package = XDocument.Load(Path.Combine(target, "Installer Data", "setup.xml")).Descendants("msiPackage").Single();
+            Assert.Equal("Main.msi", (string)package.Attribute("file"));
+            Assert.Equal("true", (string)package.Attribute("hidden"));
         }
     }
 }
