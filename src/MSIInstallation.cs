@@ -144,6 +144,35 @@ namespace SetupBootstrapper
             return MessageResult.OK;
         }
 
+        /// <summary>
+        /// Runs one engine call with actionStartHandler as the external UI, so that the engine's
+        /// messages reach the events. With verbose, the MSI log goes beside the setup log. Returns
+        /// the engine's error, or null on success.
+        /// </summary>
+        protected InstallerException runEngine(Action engineCall, InstallUIOptions uiOptions, Log log, bool verbose)
+        {
+            Installer.SetInternalUI(uiOptions);
+            ExternalUIHandler previous = Installer.SetExternalUI(actionStartHandler, ilm);
+            if (verbose && log != null)
+            {
+                Installer.EnableLog(ilm, System.IO.Path.Combine(log.Directory, Name + ".log"));
+            }
+            try
+            {
+                engineCall();
+                return null;
+            }
+            catch (InstallerException ex)
+            {
+                return ex;
+            }
+            finally
+            {
+                Installer.EnableLog(InstallLogModes.None, null);
+                Installer.SetExternalUI(previous, InstallLogModes.None);
+            }
+        }
+
         protected void statusUpdate(string state, string actuator)
         {
             if (PackageStatusUpdate != null)
