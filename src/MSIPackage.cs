@@ -164,7 +164,7 @@ namespace SetupBootstrapper
                 case Request.adminInstall:
                     statusUpdate("%progrInstall%", Name);
                     request = Request.inProgress;
-                    return diskInserted() && finish(runEngine(() => Installer.InstallProduct(file, "ACTION=ADMIN TARGETDIR=\"" + AdminTargetPath + "\""), uiOptions, installLog, verbose), "installation_failed", installState);
+                    return (Media == null || requestDisk()) && finish(runEngine(() => Installer.InstallProduct(file, "ACTION=ADMIN TARGETDIR=\"" + AdminTargetPath + "\""), uiOptions, installLog, verbose), "installation_failed", installState);
                 case Request.install:
                     statusUpdate("%progrInstall%", Name);
                     return install(users, verbose);
@@ -221,7 +221,7 @@ namespace SetupBootstrapper
                 request = Request.failure;
                 return false;
             }
-            if (!diskInserted())
+            if (Media != null && !requestDisk())
             {
                 return false;
             }
@@ -236,19 +236,16 @@ namespace SetupBootstrapper
 
         /// <summary>
         /// A package on a numbered disk is read from the drive that holds that disk; false when
-        /// the user gives up.
+        /// the user gives up. Only called with a Media: it loads Media, which needs WPF.
         /// </summary>
-        private bool diskInserted()
+        private bool requestDisk()
         {
-            if (Media != null)
+            if (!Media.RequestDisk(file, Name))
             {
-                if (!Media.RequestDisk(file, Name))
-                {
-                    request = Request.failure;
-                    return false;
-                }
-                file = Media.NewPath;
+                request = Request.failure;
+                return false;
             }
+            file = Media.NewPath;
             return true;
         }
 
