@@ -194,7 +194,7 @@ namespace SetupBootstrapper
                     parent.InstallPrio = child.InstallPrio - 1;
                 }
             }
-            foreach (MSIGroup group in Config.Groups.Where(g => listed(Config.Disabled, g.Name)))
+            foreach (MSIGroup group in Config.Groups.Where(g => !admin && listed(Config.Disabled, g.Name)))
             {
                 group.SetRequest(Request.defaultDisable);
             }
@@ -550,7 +550,10 @@ namespace SetupBootstrapper
             MSIGroup group = Config.Groups.FirstOrDefault(g => g.MsiFiles.Any(f => sameName(f, name))) ?? ungrouped;
             group.AddPackage(msi);
             msi.Media = Config.Media.FirstOrDefault(m => m.Contains(file)) ?? group.Media;
-            msi.SetRequest(admin ? Request.adminInstall : Request.setDefault);
+            if (admin)
+            {
+                msi.SetRequest(Request.adminInstall);
+            }
             msiPackages.Add(msi);
             InstallLog.Write(msi.WriteLog());
         }
@@ -597,10 +600,13 @@ namespace SetupBootstrapper
             return product != null && product == property(package, MSIProperty.ProductName);
         }
 
+        /// <summary>
+        /// The property's value; null when the package has none.
+        /// </summary>
         private static string property(WindowsInstallerPackage package, MSIProperty key)
         {
             string value;
-            return package.Properties.TryGetValue(key, out value) ? value : null;
+            return package.Properties.TryGetValue(key, out value) && value != "" ? value : null;
         }
 
         /// <summary>
