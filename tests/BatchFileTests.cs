@@ -9,6 +9,11 @@ namespace SetupBootstrapper.Tests
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "batchtests_" + Guid.NewGuid().ToString("N"), "admin");
 
+        public BatchFileTests()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(dir));
+        }
+
         public void Dispose()
         {
             Directory.Delete(Path.GetDirectoryName(dir), true);
