@@ -67,7 +67,6 @@ namespace SetupBootstrapper
                     tempTransformFile = System.IO.Path.GetTempFileName();
                     patchPackage.ExtractTransform(entry, tempTransformFile);
 
-                    SummaryInfo targetSummaryInfo = new SummaryInfo(tempTransformFile, false);
                     if (isTransformValid(tempTransformFile, msiPackage))
                     {
                         al.Add(entry);
@@ -118,6 +117,8 @@ namespace SetupBootstrapper
             string[] productCodes = productCodesAndVersions.Split(new char[] { ';' }, 2);
 
             int validationFlags = transformSummaryInfo.CharacterCount;
+            // Closed here, so that the caller can delete the transform file.
+            transformSummaryInfo.Close();
             // Only the high 16 bits of the character count hold the error-condition flags tested
             // below.
             int errorConditionsFlags = validationFlags >> 16;
