@@ -166,6 +166,19 @@ namespace SetupBootstrapper.Tests
         }
 
         [Fact]
+        public void CopyFoldersRunIntoTheInstalledFolderAfterTheInstall()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "data", "sub"));
+            File.WriteAllText(Path.Combine(dir, "data", "sub", "c.txt"), "content");
+            MSIPackage package = Package(Msi("demo"));
+            package.AddCopyFolder(new CopyFolder("demo.msi", "[INSTALLDIR]/content", "data"));
+
+            Assert.True(package.RunInstallation(true, false));
+            string target = Path.Combine(new ProductInstallation(Code).InstallLocation, "content");
+            Assert.Equal("content", File.ReadAllText(Path.Combine(target, "sub", "c.txt")));
+        }
+
+        [Fact]
         public void GroupPackagesFollowThePlatform()
         {
             MSIGroup group = new MSIGroup("main", "x64");
