@@ -6,9 +6,9 @@ using System.Text;
 using System.Resources;
 using System.IO;
 using System.Reflection;
-using Microsoft.Deployment.WindowsInstaller;
 using System.ComponentModel;
 using System.Drawing;
+using System.Windows.Media.Imaging;
 
 namespace SetupBootstrapper
 {
@@ -53,6 +53,7 @@ namespace SetupBootstrapper
             // The language suffix picks the localized resource set; it is also checked for "_jpn"
             // in Admin_Form_Load.
             rm = new ResourceManager("SetupBootstrapper.Resources.Resources" + setup.LangSuffix, Assembly.GetExecutingAssembly());
+            LocalizedMessages.Initialize(rm);
             lb_AdminWait.Text = rm.GetString("Progress_Descr");
 
             // All three platforms are shown at first, matching the three view check boxes checked
@@ -434,8 +435,8 @@ namespace SetupBootstrapper
                     }
                 }
 
-                installBatchFile.Create(paths);
-                advertiseBatchFile.Create(paths);
+                installBatchFile.Create(paths, packagesToExecute.LibraryManagers);
+                advertiseBatchFile.Create(paths, packagesToExecute.LibraryManagers);
             }
 
             btn_AdminCancel.Text = rm.GetString("btn_Finish");
@@ -711,9 +712,11 @@ namespace SetupBootstrapper
         /// Returns true only when the user confirms the disc is inserted. Cancel goes through the
         /// Cancel button, which still asks for confirmation; any other result also returns false.
         /// </summary>
-        private bool media_DiskChange(string volumeLabel, string packageName, string driveLetter, Bitmap diskPicture)
+        private bool media_DiskChange(string volumeLabel, string packageName, string driveLetter, BitmapImage diskPicture)
         {
-            DiskChange_Form form = new DiskChange_Form(rm, packageName, volumeLabel, driveLetter, diskPicture);
+            // ConfigLoader loads the disk pictures from files, so the form's Bitmap is read from the
+            // same file.
+            DiskChange_Form form = new DiskChange_Form(rm, packageName, volumeLabel, driveLetter, diskPicture == null ? null : new Bitmap(diskPicture.UriSource.LocalPath));
             form.ShowDialog(this);
             DialogResult result = form.Result;
             if (result == DialogResult.OK)
@@ -831,19 +834,19 @@ namespace SetupBootstrapper
         }
 
         /// <summary>
-        /// Only "statDone" is shown. Setting Maximum to 1 and Value to 1 fills the bar whatever
-        /// range the package reported. Nothing is done before the first package has set
-        /// lb_currentStatus.
+        /// Only "%statDone%" is shown, resolved by LocalizedMessages. Setting Maximum to 1 and
+        /// Value to 1 fills the bar whatever range the package reported. Nothing is done before
+        /// the first package has set lb_currentStatus.
         /// </summary>
         private void package_MsiStatusUpdate(string status, string actuator)
         {
-            if (status == "statDone")
+            if (status == "%statDone%")
             {
                 if (lb_currentStatus != null)
                 {
                     pb_currentProgress.Maximum = 1;
                     pb_currentProgress.Value = pb_currentProgress.Maximum;
-                    lb_currentStatus.Text = rm.GetString(status);
+                    lb_currentStatus.Text = LocalizedMessages.Resolve(status);
                 }
             }
         }
