@@ -1032,11 +1032,11 @@ namespace SetupBootstrapper
 								  {
 									  pb_currentProgress.Value = val;
 								  }
-								  // Only moves the overall bar while it stays below the end of the
+								  // Only moves the overall bar while it stays within the end of the
 								  // current package's share, progressCount * progressIncStep.
 								  // Without this, a package's absolute action data could spill
 								  // into the next package's slice of pb_Complete.
-								  if ((pb_Complete.Value + (diff / completeProgressFactor) < (progressCount * progressIncStep)) &&
+								  if ((pb_Complete.Value + (diff / completeProgressFactor) <= (progressCount * progressIncStep)) &&
 									  ((pb_Complete.Value + (diff / completeProgressFactor)) <= pb_Complete.Maximum))
 								  {
 									  pb_Complete.Value += (diff / completeProgressFactor);
@@ -1096,7 +1096,7 @@ namespace SetupBootstrapper
 							// Forces the row to show as full, whatever the tick count was.
 							pb_currentProgress.Maximum = 1d;
 							pb_currentProgress.Value = pb_currentProgress.Maximum;
-							lb_currentStatus.Text = rm.GetString(status);
+							lb_currentStatus.Text = LocalizedMessages.Resolve(status);
 						}
 						));
 				}

@@ -177,6 +177,7 @@ namespace SetupBootstrapper.Includes{
         /// </summary>
         public static string Get_tool_version(string target_dir){
             string intuneWinAppUtil = GetIntuneWinAppUtil(target_dir);
+            if(intuneWinAppUtil == "") return "";
             ProcessResult result = run_intuneWinAppUtil(intuneWinAppUtil,"-v", Path.GetDirectoryName(intuneWinAppUtil), null, null, false);
             if(result.ExitCode != 0){
                 return "";
