@@ -60,7 +60,6 @@ namespace SetupBootstrapper.Includes{
             }
 
             // Status Update
-            bool errorNotified = false;             
             statusUpdate("prepare Intune", this.Name);
 
             // intune builder start
@@ -82,7 +81,7 @@ namespace SetupBootstrapper.Includes{
                 msiMessage("Build completed");
                 progressUpdate(new string[] { "1:", "8", "2:", "100", "3:", "0", "4:", "0" });        
                 statusUpdate("%statDone%", this.Name);   
-                return errorNotified;              
+                return true;              
             }
         }
 

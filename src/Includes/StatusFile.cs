@@ -91,14 +91,14 @@ namespace SetupBootstrapper.Includes
                     sw.WriteLine("    \"timestamp\": \"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz") + "\"" + comma);
                     if (this.MSIErrors.Count > 0) {
                         sw.WriteLine("    \"errors\": [");
-                        foreach(MSIError error in this.MSIErrors) {
+                        for (int i = 0; i < this.MSIErrors.Count; i++) {
+                            MSIError error = this.MSIErrors[i];
                             sw.WriteLine("        {");
                             sw.WriteLine("            \"package\": \"" + escape(error.Package) + "\",");
                             sw.WriteLine("            \"code\": \"" + escape(error.Code) + "\",");
                             sw.WriteLine("            \"message\": \"" + escape(error.Message) + "\"");
-                            // Every error object is closed without a comma, so two or more errors
-                            // produce entries with no separator between them.
-                            sw.WriteLine("        }");
+                            // Every error object but the last is followed by a comma.
+                            sw.WriteLine("        }" + (i < this.MSIErrors.Count - 1 ? "," : ""));
                         }
                         sw.WriteLine("    ]");
                     }
