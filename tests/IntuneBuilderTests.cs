@@ -23,7 +23,7 @@ namespace SetupBootstrapper.Tests
         {
             Directory.CreateDirectory(Path.Combine(dir, "source", "Installer"));
             Directory.CreateDirectory(Path.Combine(dir, "out"));
-            File.WriteAllText(Path.Combine(dir, "source", "setup.exe"), "setup");
+            File.WriteAllText(Path.Combine(dir, "source", "Setup.exe"), "setup");
             File.WriteAllText(Path.Combine(dir, "source", "Installer", "a.msi"), "package");
             File.WriteAllText(Path.Combine(dir, "ext.cnf"), "extendedKeyUsage=codeSigning\n");
             Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 2 -subj /CN=TestCA -addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign");
@@ -46,7 +46,7 @@ namespace SetupBootstrapper.Tests
             Assert.Empty(errors);
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(dir, "out", "App.intunewin")))
             {
-                Assert.Equal(new[] { "Installer/a.msi", "setup.exe" }, zip.Entries.Select(e => e.FullName.Replace('\\', '/')).OrderBy(n => n));
+                Assert.Equal(new[] { "Installer/a.msi", "Setup.exe" }, zip.Entries.Select(e => e.FullName.Replace('\\', '/')).OrderBy(n => n));
             }
         }
 
@@ -61,7 +61,7 @@ namespace SetupBootstrapper.Tests
 
         private IntuneBuilder NewBuilder()
         {
-            IntuneBuilder builder = new IntuneBuilder(new IntuneBuilder.IntuneWinBuildOptions { Source_folder = Path.Combine(dir, "source"), Setup_file = "setup.exe", Output_file = Path.Combine(dir, "out", "App.intunewin"), App_name = "App" });
+            IntuneBuilder builder = new IntuneBuilder(new IntuneBuilder.IntuneWinBuildOptions { Source_folder = Path.Combine(dir, "source"), Setup_file = "Setup.exe", Output_file = Path.Combine(dir, "out", "App.intunewin"), App_name = "App" });
             builder.NewMsiMessage += message => { };
             builder.MsiProgessUpdate += messages => { };
             builder.ReportError += (product, error, message, code) => errors.Add(code);

@@ -129,9 +129,10 @@ namespace SetupBootstrapper.Includes{
             
             // finalize 
             progressUpdate(new string[] { "1:", "8", "2:", "90", "3:", "0", "4:", "0" }); 
-            // The tool's output is expected as "setup.intunewin" in the output folder. File.Move
-            // throws if Output_file already exists, and nothing here catches that.
-            File.Move(Path.Combine(Path.GetDirectoryName(this.options.Output_file), "setup.intunewin"), this.options.Output_file);
+            // The tool names its output after the setup file, such as "setup.intunewin" in the
+            // output folder. File.Move throws if Output_file already exists, and nothing here
+            // catches that.
+            File.Move(Path.Combine(Path.GetDirectoryName(this.options.Output_file), Path.GetFileNameWithoutExtension(this.options.Setup_file) + ".intunewin"), this.options.Output_file);
             progressUpdate(new string[] { "1:", "8", "2:", "95", "3:", "0", "4:", "0" }); 
 
             // success
