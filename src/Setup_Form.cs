@@ -1295,7 +1295,7 @@ namespace SetupBootstrapper
             }
             // The error argument is a resource key, and its localized text takes the package name
             // as {0}.
-            String errorStr = string.Format(rm.GetString(error) ?? error, name);
+            String errorStr = string.Format(rm.GetString(error), name);
             lb_State.Text = errorStr;
             MessageBox.Show(errorStr + "\r\n" + message + "\r\n" + rm.GetString("errorCode") + " " + errorCode.ToString(), errorStr, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
