@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -17,11 +16,8 @@ namespace SetupBootstrapper.Tests
         {
             Directory.CreateDirectory(dir);
             File.Copy(typeof(AuthenticodeToolsTests).Assembly.Location, Path.Combine(dir, "unsigned.exe"));
-            File.WriteAllText(Path.Combine(dir, "ext.cnf"), "extendedKeyUsage=codeSigning\n");
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 2 -subj /CN=TestCA -addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign");
-            Run("openssl", "req -newkey rsa:2048 -nodes -keyout cs.key -out cs.csr -subj /CN=TestSigner");
-            Run("openssl", "x509 -req -in cs.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out cs.crt -days 2 -extfile ext.cnf");
-            Run("osslsigncode", "sign -certs cs.crt -key cs.key -in unsigned.exe -out signed.exe");
+            TestTools.MakeSigner(dir);
+            TestTools.Sign(dir, "unsigned.exe", "signed.exe");
         }
 
         public void Dispose()
@@ -50,15 +46,5 @@ namespace SetupBootstrapper.Tests
             Assert.False(AuthenticodeTools.IsTrusted(Path.Combine(dir, "unsigned.exe")));
         }
 
-        private void Run(string file, string arguments)
-        {
-            ProcessStartInfo start = new ProcessStartInfo(file, arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
-            using (Process process = Process.Start(start))
-            {
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + error);
-            }
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -25,10 +24,7 @@ namespace SetupBootstrapper.Tests
             Directory.CreateDirectory(Path.Combine(dir, "out"));
             File.WriteAllText(Path.Combine(dir, "source", "Setup.exe"), "setup");
             File.WriteAllText(Path.Combine(dir, "source", "Installer", "a.msi"), "package");
-            File.WriteAllText(Path.Combine(dir, "ext.cnf"), "extendedKeyUsage=codeSigning\n");
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 2 -subj /CN=TestCA -addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign");
-            Run("openssl", "req -newkey rsa:2048 -nodes -keyout cs.key -out cs.csr -subj /CN=TestSigner");
-            Run("openssl", "x509 -req -in cs.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out cs.crt -days 2 -extfile ext.cnf");
+            TestTools.MakeSigner(dir);
             Environment.SetEnvironmentVariable("WINTRUST_CA_FILE", Path.Combine(dir, "ca.crt"));
         }
 
@@ -41,7 +37,7 @@ namespace SetupBootstrapper.Tests
         [Fact]
         public void BuildPacksTheSourceFolderWithTheSignedTool()
         {
-            Run("osslsigncode", "sign -certs cs.crt -key cs.key -in \"" + tool + "\" -out out/IntuneWinAppUtil.exe");
+            TestTools.Sign(dir, tool, "out/IntuneWinAppUtil.exe");
             Assert.True(NewBuilder().Build());
             Assert.Empty(errors);
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(dir, "out", "App.intunewin")))
@@ -68,15 +64,5 @@ namespace SetupBootstrapper.Tests
             return builder;
         }
 
-        private void Run(string file, string arguments)
-        {
-            ProcessStartInfo start = new ProcessStartInfo(file, arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
-            using (Process process = Process.Start(start))
-            {
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + error);
-            }
-        }
     }
 }

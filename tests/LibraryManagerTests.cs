@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -26,11 +25,8 @@ namespace SetupBootstrapper.Tests
             tool = Path.Combine(dir, "Library Manager", "Cytador Library Manager.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(tool));
             File.Copy(typeof(LibraryManagerTool.Program).Assembly.Location, Path.Combine(dir, "unsigned.exe"));
-            File.WriteAllText(Path.Combine(dir, "ext.cnf"), "extendedKeyUsage=codeSigning\n");
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 2 -subj /CN=TestCA -addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign");
-            Run("openssl", "req -newkey rsa:2048 -nodes -keyout cs.key -out cs.csr -subj /CN=TestSigner");
-            Run("openssl", "x509 -req -in cs.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out cs.crt -days 2 -extfile ext.cnf");
-            Run("osslsigncode", "sign -certs cs.crt -key cs.key -in unsigned.exe -out \"" + tool + "\"");
+            TestTools.MakeSigner(dir);
+            TestTools.Sign(dir, "unsigned.exe", tool);
             Environment.SetEnvironmentVariable("WINTRUST_CA_FILE", Path.Combine(dir, "ca.crt"));
             Environment.SetEnvironmentVariable("CONTENT_LIBRARY_ROOT", Path.Combine(dir, "root"));
             log = new Log("lm", Path.Combine(dir, "log", "setup.log"), false);
@@ -111,15 +107,5 @@ namespace SetupBootstrapper.Tests
             return library;
         }
 
-        private void Run(string file, string arguments)
-        {
-            ProcessStartInfo start = new ProcessStartInfo(file, arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
-            using (Process process = Process.Start(start))
-            {
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + error);
-            }
-        }
     }
 }

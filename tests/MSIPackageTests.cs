@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using WixToolset.Dtf.WindowsInstaller;
@@ -140,13 +139,10 @@ namespace SetupBootstrapper.Tests
             // test CA that is trusted only through WINTRUST_CA_FILE.
             File.WriteAllText(Path.Combine(dir, "run.cs"), "class P { static void Main(string[] a) { System.IO.File.WriteAllText(a[0], \"exe\"); } }");
             File.WriteAllText(Path.Combine(dir, "run.ps1"), "param($out)\nSet-Content -Path $out -Value ps1\n");
-            File.WriteAllText(Path.Combine(dir, "ext.cnf"), "extendedKeyUsage=codeSigning\n");
-            Run("mcs", "-out:unsigned.exe run.cs");
-            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout ca.key -out ca.crt -days 2 -subj /CN=TestCA -addext basicConstraints=critical,CA:TRUE -addext keyUsage=critical,keyCertSign");
-            Run("openssl", "req -newkey rsa:2048 -nodes -keyout cs.key -out cs.csr -subj /CN=TestSigner");
-            Run("openssl", "x509 -req -in cs.csr -CA ca.crt -CAkey ca.key -CAcreateserial -out cs.crt -days 2 -extfile ext.cnf");
-            Run("osslsigncode", "sign -certs cs.crt -key cs.key -in unsigned.exe -out signed.exe");
-            Run("osslsigncode", "sign -certs cs.crt -key cs.key -in run.ps1 -out signed.ps1");
+            TestTools.Run(dir, "mcs", "-out:unsigned.exe run.cs");
+            TestTools.MakeSigner(dir);
+            TestTools.Sign(dir, "unsigned.exe", "signed.exe");
+            TestTools.Sign(dir, "run.ps1", "signed.ps1");
             Environment.SetEnvironmentVariable("WINTRUST_CA_FILE", Path.Combine(dir, "ca.crt"));
 
             MSIPackage package = Package(Msi("demo"));
@@ -201,7 +197,7 @@ namespace SetupBootstrapper.Tests
         private string Msi(string name, string code = Code, string version = "1.2.3", string arch = "x64", string condition = "")
         {
             File.WriteAllText(Path.Combine(dir, name + ".wxs"), string.Format(Wxs, code, version, UpgradeCode, condition));
-            Run("wixl", "-a " + arch + " -o " + name + ".msi " + name + ".wxs");
+            TestTools.Run(dir, "wixl", "-a " + arch + " -o " + name + ".msi " + name + ".wxs");
             return Path.Combine(dir, name + ".msi");
         }
 
@@ -215,15 +211,5 @@ namespace SetupBootstrapper.Tests
             return package;
         }
 
-        private void Run(string file, string arguments)
-        {
-            ProcessStartInfo start = new ProcessStartInfo(file, arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true };
-            using (Process process = Process.Start(start))
-            {
-                string error = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, file + " " + arguments + ": " + error);
-            }
-        }
     }
 }
