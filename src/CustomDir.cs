@@ -2,15 +2,10 @@ namespace SetupBootstrapper
 {
     /// <summary>
     /// A target folder of a package that the user may move, named by its directory property.
-    /// A cost that is not fixed is asked from the owner through CostRequest.
     /// </summary>
     public class CustomDir
     {
         private readonly long cost;
-        private readonly bool fixedCost;
-
-        public event featureCost CostRequest;
-        public event setDir TargetDirChanged;
 
         public CustomDir(string pathname, string defaultDirectory, string targetDirectory, string title, long cost, bool fixedCost)
         {
@@ -19,7 +14,6 @@ namespace SetupBootstrapper
             TargetDirectory = targetDirectory;
             Title = title;
             this.cost = cost;
-            this.fixedCost = fixedCost;
         }
 
         /// <summary>
@@ -34,24 +28,16 @@ namespace SetupBootstrapper
         public string Title { get; private set; }
 
         /// <summary>
-        /// The bytes needed when the folder is placed at path.
+        /// The bytes needed when the folder is placed at path: the files' size wherever it goes.
         /// </summary>
         public long GetCost(string path)
         {
-            if (!fixedCost && CostRequest != null)
-            {
-                return CostRequest(this, path);
-            }
             return cost;
         }
 
         public void SetTargetDir(string path)
         {
             TargetDirectory = path;
-            if (TargetDirChanged != null)
-            {
-                TargetDirChanged(this);
-            }
         }
     }
 }
