@@ -87,7 +87,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// </summary>
     public enum DatabaseOpenMode
     {
-        ReadOnly = 0, Transact = 1, Direct = 2, Create = 3, CreateDirect = 4
+        ReadOnly = 0
     }
 
     /// <summary>

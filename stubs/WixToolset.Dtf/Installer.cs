@@ -82,7 +82,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             }
             Run(() =>
             {
-                using (Database db = new Database(packagePath))
+                using (Database db = new Database(packagePath, DatabaseOpenMode.ReadOnly))
                 {
                     Dictionary<string, string> props = new Dictionary<string, string>(cmd);
                     IList<string> rows = db.ExecuteStringQuery("SELECT `Property`, `Value` FROM `Property`");

@@ -15,18 +15,11 @@ namespace WixToolset.Dtf.WindowsInstaller
 
         [DllImport(Msi)] internal static extern IntPtr libmsi_database_new(byte[] path, uint flags, byte[] persist, out IntPtr error);
         [DllImport(Msi)] internal static extern bool libmsi_database_is_table_persistent(IntPtr db, byte[] table, out IntPtr error);
-        [DllImport(Msi)] internal static extern bool libmsi_database_commit(IntPtr db, out IntPtr error);
         [DllImport(Msi)] internal static extern IntPtr libmsi_query_new(IntPtr db, byte[] query, out IntPtr error);
         [DllImport(Msi)] internal static extern bool libmsi_query_execute(IntPtr query, IntPtr record, out IntPtr error);
         [DllImport(Msi)] internal static extern IntPtr libmsi_query_fetch(IntPtr query, out IntPtr error);
         [DllImport(Msi)] internal static extern bool libmsi_query_close(IntPtr query, out IntPtr error);
-        [DllImport(Msi)] internal static extern IntPtr libmsi_query_get_column_info(IntPtr query, int info, out IntPtr error);
-        [DllImport(Msi)] internal static extern IntPtr libmsi_record_new(uint count);
         [DllImport(Msi)] internal static extern uint libmsi_record_get_field_count(IntPtr record);
-        [DllImport(Msi)] internal static extern bool libmsi_record_is_null(IntPtr record, uint field);
-        [DllImport(Msi)] internal static extern bool libmsi_record_set_int(IntPtr record, uint field, int value);
-        [DllImport(Msi)] internal static extern int libmsi_record_get_int(IntPtr record, uint field);
-        [DllImport(Msi)] internal static extern bool libmsi_record_set_string(IntPtr record, uint field, byte[] value);
         [DllImport(Msi)] internal static extern IntPtr libmsi_record_get_string(IntPtr record, uint field);
         [DllImport(Msi)] internal static extern IntPtr libmsi_summary_info_new(IntPtr db, uint updateCount, out IntPtr error);
         [DllImport(Msi)] internal static extern int libmsi_summary_info_get_property_type(IntPtr si, int prop, out IntPtr error);
@@ -80,6 +73,18 @@ namespace WixToolset.Dtf.WindowsInstaller
                 g_free(p);
             }
             return Encoding.UTF8.GetString(bytes);
+        }
+
+        /// <summary>
+        /// Frees the GError when one is set; true when it was.
+        /// </summary>
+        internal static bool FreeError(IntPtr error)
+        {
+            if (error != IntPtr.Zero)
+            {
+                g_error_free(error);
+            }
+            return error != IntPtr.Zero;
         }
 
         /// <summary>

@@ -1,18 +1,10 @@
-// Stand-in for WixToolset.Dtf used when building off Windows: InstallPackage and PatchPackage,
-// reading MSI/MSP files through Debian's libmsi (and its libgsf for the transforms in a patch).
+// Stand-in for WixToolset.Dtf used when building off Windows: PatchPackage, reading MSP files
+// through Debian's libmsi (and its libgsf for the transforms in a patch).
 using System;
 using System.Collections.Generic;
 
 namespace WixToolset.Dtf.WindowsInstaller.Package
 {
-    /// <summary>
-    /// An installation package (.msi) opened as a database.
-    /// </summary>
-    public class InstallPackage : Database
-    {
-        public InstallPackage(string packagePath, DatabaseOpenMode openMode) : base(packagePath, openMode) { }
-    }
-
     /// <summary>
     /// A patch package (.msp) opened as a database.
     /// </summary>
@@ -20,7 +12,7 @@ namespace WixToolset.Dtf.WindowsInstaller.Package
     {
         private readonly string path;
 
-        public PatchPackage(string packagePath) : base(packagePath, DatabaseOpenMode.ReadOnly, true)
+        public PatchPackage(string packagePath) : base(packagePath, true)
         {
             path = packagePath;
         }
