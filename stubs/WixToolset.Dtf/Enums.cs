@@ -1,5 +1,5 @@
 // Stand-in for WixToolset.Dtf used when building off Windows (reads MSIs through libmsi):
-// the enums, the external UI delegate and the exceptions, with the values of Windows Installer.
+// the enums, the external UI delegate and the exception, with the values of Windows Installer.
 using System;
 
 namespace WixToolset.Dtf.WindowsInstaller
@@ -10,8 +10,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     [Flags]
     public enum InstallUIOptions
     {
-        NoChange = 0, Default = 1, Silent = 2, Basic = 3, Reduced = 4, Full = 5,
-        HideCancel = 0x20, ProgressOnly = 0x40, EndDialog = 0x80, SourceResolutionOnly = 0x100, UacOnly = 0x200
+        Default = 1, Silent = 2, Reduced = 4, Full = 5
     }
 
     /// <summary>
@@ -19,11 +18,8 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// </summary>
     public enum InstallMessage
     {
-        FatalExit = 0x00000000, Error = 0x01000000, Warning = 0x02000000, User = 0x03000000, Info = 0x04000000,
-        FilesInUse = 0x05000000, ResolveSource = 0x06000000, OutOfDiskSpace = 0x07000000, ActionStart = 0x08000000,
-        ActionData = 0x09000000, Progress = 0x0A000000, CommonData = 0x0B000000, Initialize = 0x0C000000,
-        Terminate = 0x0D000000, ShowDialog = 0x0E000000, Performance = 0x0F000000, RMFilesInUse = 0x19000000,
-        InstallStart = 0x1A000000, InstallEnd = 0x1B000000
+        Error = 0x01000000, User = 0x03000000, OutOfDiskSpace = 0x07000000, ActionStart = 0x08000000,
+        ActionData = 0x09000000, Progress = 0x0A000000, Terminate = 0x0D000000
     }
 
     /// <summary>
@@ -33,11 +29,8 @@ namespace WixToolset.Dtf.WindowsInstaller
     public enum InstallLogModes
     {
         None = 0, FatalExit = 1 << 0, Error = 1 << 1, Warning = 1 << 2, User = 1 << 3, Info = 1 << 4,
-        FilesInUse = 1 << 5, ResolveSource = 1 << 6, OutOfDiskSpace = 1 << 7, ActionStart = 1 << 8,
-        ActionData = 1 << 9, Progress = 1 << 10, CommonData = 1 << 11, Initialize = 1 << 12, Terminate = 1 << 13,
-        ShowDialog = 1 << 14, RMFilesInUse = 1 << 25, InstallStart = 1 << 26, InstallEnd = 1 << 27,
-        PropertyDump = Progress, Verbose = Initialize, ExtraDebug = Terminate, LogOnlyOnError = ShowDialog,
-        LogPerformance = 1 << 15
+        ResolveSource = 1 << 6, OutOfDiskSpace = 1 << 7, ActionStart = 1 << 8, ActionData = 1 << 9,
+        PropertyDump = 1 << 10, CommonData = 1 << 11, Verbose = 1 << 12, ExtraDebug = 1 << 13, LogOnlyOnError = 1 << 14
     }
 
     /// <summary>
@@ -45,7 +38,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// </summary>
     public enum MessageResult
     {
-        Error = -1, None = 0, OK = 1, Cancel = 2, Abort = 3, Retry = 4, Ignore = 5, Yes = 6, No = 7
+        Error = -1, OK = 1, Cancel = 2, Ignore = 5, Yes = 6, No = 7
     }
 
     /// <summary>
@@ -53,7 +46,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// </summary>
     public enum MessageButtons
     {
-        OK = 0, OKCancel = 1, AbortRetryIgnore = 2, YesNoCancel = 3, YesNo = 4, RetryCancel = 5
+        OK = 0
     }
 
     /// <summary>
@@ -61,8 +54,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// </summary>
     public enum MessageIcon
     {
-        None = 0, Error = 0x10, Hand = 0x10, Stop = 0x10, Question = 0x20, Exclamation = 0x30, Warning = 0x30,
-        Information = 0x40, Asterisk = 0x40
+        None = 0, Error = 0x10
     }
 
     /// <summary>
@@ -70,7 +62,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// </summary>
     public enum MessageDefaultButton
     {
-        Button1 = 0, Button2 = 0x100, Button3 = 0x200
+        Button1 = 0
     }
 
     /// <summary>
@@ -78,8 +70,7 @@ namespace WixToolset.Dtf.WindowsInstaller
     /// </summary>
     public enum InstallState
     {
-        NotUsed = -7, BadConfig = -6, Incomplete = -5, SourceAbsent = -4, MoreData = -3, InvalidArgument = -2,
-        Unknown = -1, Broken = 0, Advertised = 1, Removed = 1, Absent = 2, Local = 3, Source = 4, Default = 5
+        Absent = 2
     }
 
     /// <summary>
@@ -103,27 +94,14 @@ namespace WixToolset.Dtf.WindowsInstaller
     {
         private readonly int errorCode;
 
-        public InstallerException(string msg) : this(0, msg) { }
-
-        public InstallerException(string msg, Exception innerException) : base(msg, innerException) { }
-
         internal InstallerException(int errorCode, string msg) : base(msg)
         {
             this.errorCode = errorCode;
         }
 
         /// <summary>
-        /// The Windows Installer error number (1603, 1605, 1619...), 0 when none.
+        /// The Windows Installer error number (1602, 1603, 1605, 1619...).
         /// </summary>
         public int ErrorCode { get { return errorCode; } }
-    }
-
-    /// <summary>
-    /// The installation was cancelled by the user (error 1602).
-    /// </summary>
-    [Serializable]
-    public class InstallCanceledException : InstallerException
-    {
-        public InstallCanceledException() : base(1602, "User cancelled installation.") { }
     }
 }

@@ -25,10 +25,6 @@ namespace WixToolset.Dtf.WindowsInstaller
         [DllImport("libc")]
         private static extern uint getuid();
 
-        public static bool RebootRequired { get { return false; } }
-
-        public static bool RebootInitiated { get { return false; } }
-
         /// <summary>
         /// Sets the internal UI level (kept only: the stand-in shows no UI); returns the previous one.
         /// </summary>
@@ -50,19 +46,14 @@ namespace WixToolset.Dtf.WindowsInstaller
             return previous;
         }
 
-        public static void EnableLog(InstallLogModes logModes, string logFile)
-        {
-            EnableLog(logModes, logFile, false, true);
-        }
-
         /// <summary>
-        /// Writes the messages selected by logModes to logFile, one line each (every line is flushed).
+        /// Writes the messages selected by logModes to logFile (emptied first), one line each.
         /// </summary>
-        public static void EnableLog(InstallLogModes logModes, string logFile, bool append, bool flushEveryLine)
+        public static void EnableLog(InstallLogModes logModes, string logFile)
         {
             Installer.logModes = logModes;
             Installer.logFile = string.IsNullOrEmpty(logFile) ? null : logFile;
-            if (Installer.logFile != null && !append)
+            if (Installer.logFile != null)
             {
                 File.WriteAllText(logFile, "");
             }
@@ -125,15 +116,10 @@ namespace WixToolset.Dtf.WindowsInstaller
         }
 
         /// <summary>
-        /// With InstallState.Absent removes the product (error 1605 when it is not installed); other
-        /// states are not supported by the stand-in.
+        /// Removes the product (InstallState.Absent, the only state there is here); error 1605 when it is not installed.
         /// </summary>
         public static void ConfigureProduct(string productCode, int installLevel, InstallState installState, string commandLine)
         {
-            if (installState != InstallState.Absent)
-            {
-                throw new InstallerException(1603, "The stand-in installer only supports InstallState.Absent in ConfigureProduct.");
-            }
             Run(() => Uninstall(productCode));
         }
 
@@ -193,7 +179,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             {
                 operation();
             }
-            catch (InstallCanceledException)
+            catch (InstallerException e) when (e.ErrorCode == 1602)
             {
                 canceled = true;
                 throw;
@@ -208,27 +194,20 @@ namespace WixToolset.Dtf.WindowsInstaller
         }
 
         /// <summary>
-        /// Writes the message to the log and sends it to the external UI handler; a Cancel answer stops the operation.
+        /// Writes the message to the log and sends it to the external UI handler; a Cancel answer stops the operation (error 1602).
         /// </summary>
-        private static MessageResult Message(InstallMessage type, string text)
+        private static void Message(InstallMessage type, string text)
         {
             InstallLogModes bit = (InstallLogModes)(1 << ((int)type >> 24));
             if (logFile != null && (logModes & bit) != 0)
             {
                 File.AppendAllText(logFile, text + Environment.NewLine);
             }
-            if (uiHandler == null || (uiFilter & bit) == 0)
+            MessageIcon icon = type == InstallMessage.Error ? MessageIcon.Error : MessageIcon.None;
+            if (uiHandler != null && (uiFilter & bit) != 0 && uiHandler(type, text, MessageButtons.OK, icon, MessageDefaultButton.Button1) == MessageResult.Cancel)
             {
-                return MessageResult.None;
+                throw new InstallerException(1602, "User cancelled installation.");
             }
-            MessageIcon icon = type == InstallMessage.Error || type == InstallMessage.FatalExit ? MessageIcon.Error
-                : type == InstallMessage.Warning ? MessageIcon.Warning : MessageIcon.None;
-            MessageResult result = uiHandler(type, text, MessageButtons.OK, icon, MessageDefaultButton.Button1);
-            if (result == MessageResult.Cancel)
-            {
-                throw new InstallCanceledException();
-            }
-            return result;
         }
 
         private static void Action(string name, string description)
@@ -271,12 +250,10 @@ namespace WixToolset.Dtf.WindowsInstaller
             List<string> files = CopyFiles(db, packagePath, target, dirKey, defaultFolder);
             Action("RegisterProduct", "Registering product");
             Directory.CreateDirectory(RegistryFolder);
-            string localPackage = Path.Combine(RegistryFolder, code + ".msi");
-            File.Copy(packagePath, localPackage, true);
             List<string> lines = new List<string>
             {
                 "ProductCode=" + code, "ProductName=" + Get(props, "ProductName"), "ProductVersion=" + version,
-                "UpgradeCode=" + upgradeCode, "InstallLocation=" + target, "LocalPackage=" + localPackage,
+                "UpgradeCode=" + upgradeCode, "InstallLocation=" + target,
                 "UserSid=" + (Get(props, "ALLUSERS") == "1" ? "" : "S-1-22-1-" + getuid())
             };
             File.WriteAllLines(RecordFile(code), lines.Concat(files.Select(f => "File=" + f)));
@@ -393,7 +370,7 @@ namespace WixToolset.Dtf.WindowsInstaller
         }
 
         /// <summary>
-        /// Deletes the product's recorded files, empty folders, local package and record (error 1605 when not installed).
+        /// Deletes the product's recorded files, empty folders and record (error 1605 when not installed).
         /// </summary>
         private static void Uninstall(string productCode)
         {
@@ -421,7 +398,6 @@ namespace WixToolset.Dtf.WindowsInstaller
                 Message(InstallMessage.Progress, "1: 2 2: " + size + " 3: 0 4: 0");
             }
             Action("UnpublishProduct", "Unpublishing product information");
-            File.Delete(product.LocalPackage);
             File.Delete(RecordFile(product.ProductCode));
         }
 
@@ -445,25 +421,9 @@ namespace WixToolset.Dtf.WindowsInstaller
     }
 
     /// <summary>
-    /// An installed product, patch or component, for one user (or all users).
-    /// </summary>
-    public abstract class Installation
-    {
-        internal Installation(string userSid)
-        {
-            UserSid = userSid;
-        }
-
-        /// <summary>
-        /// The user the product is installed for; "" when installed for all users.
-        /// </summary>
-        public string UserSid { get; private set; }
-    }
-
-    /// <summary>
     /// A product as recorded by the stand-in installer; IsInstalled is false when it is not recorded.
     /// </summary>
-    public class ProductInstallation : Installation
+    public class ProductInstallation
     {
         private readonly List<KeyValuePair<string, string>> values;
 
@@ -473,7 +433,6 @@ namespace WixToolset.Dtf.WindowsInstaller
         }
 
         private ProductInstallation(List<KeyValuePair<string, string>> values)
-            : base(values.Where(v => v.Key == "UserSid").Select(v => v.Value).FirstOrDefault())
         {
             this.values = values;
             ProductCode = Get("ProductCode");
@@ -516,7 +475,10 @@ namespace WixToolset.Dtf.WindowsInstaller
 
         public string InstallLocation { get { return Get("InstallLocation"); } }
 
-        public string LocalPackage { get { return Get("LocalPackage"); } }
+        /// <summary>
+        /// The user the product is installed for; "" when installed for all users.
+        /// </summary>
+        public string UserSid { get { return Get("UserSid"); } }
 
         internal IEnumerable<string> Files
         {
