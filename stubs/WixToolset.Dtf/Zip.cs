@@ -6,26 +6,10 @@ using System.IO.Compression;
 namespace WixToolset.Dtf.Compression
 {
     /// <summary>
-    /// An archive file.
+    /// An archive file (here only the base of ZipInfo).
     /// </summary>
     public abstract class ArchiveInfo
     {
-        internal readonly string FullName;
-
-        protected ArchiveInfo(string path)
-        {
-            FullName = Path.GetFullPath(path);
-        }
-
-        /// <summary>
-        /// Extracts all files into destDirectory, keeping their folders and overwriting existing files.
-        /// </summary>
-        public void Unpack(string destDirectory)
-        {
-            UnpackTo(Path.GetFullPath(destDirectory));
-        }
-
-        internal abstract void UnpackTo(string root);
     }
 }
 
@@ -36,11 +20,20 @@ namespace WixToolset.Dtf.Compression.Zip
     /// </summary>
     public class ZipInfo : ArchiveInfo
     {
-        public ZipInfo(string path) : base(path) { }
+        private readonly string path;
 
-        internal override void UnpackTo(string root)
+        public ZipInfo(string path)
         {
-            using (ZipArchive archive = ZipFile.OpenRead(FullName))
+            this.path = Path.GetFullPath(path);
+        }
+
+        /// <summary>
+        /// Extracts all files into destDirectory, keeping their folders and overwriting existing files.
+        /// </summary>
+        public void Unpack(string destDirectory)
+        {
+            string root = Path.GetFullPath(destDirectory);
+            using (ZipArchive archive = ZipFile.OpenRead(path))
             {
                 foreach (ZipArchiveEntry entry in archive.Entries)
                 {
