@@ -1,6 +1,6 @@
 // A stand-in for System.Management.Automation (PowerShell), used when building off Windows. A script
-// runs in pwsh (the dotnet tool PowerShell 7) and its output, information, warning and error streams
-// come back as records.
+// runs in pwsh (the dotnet tool PowerShell 7) and its information, warning and error streams come
+// back as records.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -19,15 +19,14 @@ namespace System.Management.Automation
     {
         /// <summary>
         /// Runs the script file $p with the arguments $a and writes one line per record: a kind letter
-        /// and the record's text in base64. D marks the end, T a terminating error.
+        /// and the record's text in base64 (other output is dropped). D marks the end, T a terminating error.
         /// </summary>
         private const string Wrapper =
             "function o($k, $t) { [Console]::Out.WriteLine($k + [Convert]::ToBase64String([Text.Encoding]::UTF8.GetBytes([string]$t))) }\n" +
             "try { & $p @a *>&1 | % {\n" +
             "  if ($_ -is [Management.Automation.InformationRecord]) { o I $_ }\n" +
             "  elseif ($_ -is [Management.Automation.WarningRecord]) { o W $_ }\n" +
-            "  elseif ($_ -is [Management.Automation.ErrorRecord]) { o E $_ }\n" +
-            "  elseif ($_ -isnot [Management.Automation.InformationalRecord]) { o O $_ } } }\n" +
+            "  elseif ($_ -is [Management.Automation.ErrorRecord]) { o E $_ } } }\n" +
             "catch { o T $_ }\n" +
             "o D ''\n";
 
@@ -36,10 +35,9 @@ namespace System.Management.Automation
 
         private PowerShell()
         {
-            Streams = new PSDataStreams();
         }
 
-        public PSDataStreams Streams { get; private set; }
+        public PSDataStreams Streams { get; } = new PSDataStreams();
 
         public static PowerShell Create()
         {
@@ -61,13 +59,13 @@ namespace System.Management.Automation
         /// <summary>
         /// A terminating error in the script, or a pwsh that cannot start or ends early, throws.
         /// </summary>
-        public Collection<PSObject> Invoke()
+        public void Invoke()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ps1");
             File.WriteAllText(file, script, new UTF8Encoding(true));
             try
             {
-                string args = string.Join(",", arguments.Cast<object>().Select(a => "'" + Encode(Convert.ToString(a)) + "'"));
+                string args = string.Join(",", arguments.Cast<object>().Select(a => "'" + Convert.ToBase64String(Encoding.UTF8.GetBytes(Convert.ToString(a))) + "'"));
                 string command = "$p = '" + file.Replace("'", "''") + "'\n" +
                     "$a = @(@(" + args + ") | % { [Text.Encoding]::UTF8.GetString([Convert]::FromBase64String($_)) })\n" + Wrapper;
                 string tool = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".dotnet", "tools", "pwsh");
@@ -76,7 +74,6 @@ namespace System.Management.Automation
                 start.UseShellExecute = false;
                 start.RedirectStandardOutput = true;
                 start.RedirectStandardError = true;
-                Collection<PSObject> output = new Collection<PSObject>();
                 bool done = false;
                 using (Process process = Process.Start(start))
                 {
@@ -94,7 +91,6 @@ namespace System.Management.Automation
                             case 'I': Streams.Information.Add(new InformationRecord(text)); break;
                             case 'W': Streams.Warning.Add(new WarningRecord(text)); break;
                             case 'E': Streams.Error.Add(new ErrorRecord(text)); break;
-                            case 'O': output.Add(new PSObject(text)); break;
                             case 'T': throw new InvalidOperationException(text);
                             case 'D': done = true; break;
                         }
@@ -105,7 +101,6 @@ namespace System.Management.Automation
                         throw new InvalidOperationException("pwsh ended with exit code " + process.ExitCode + ": " + stderr.Result);
                     }
                 }
-                return output;
             }
             finally
             {
@@ -115,11 +110,6 @@ namespace System.Management.Automation
 
         public void Dispose()
         {
-        }
-
-        private static string Encode(string text)
-        {
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
         }
     }
 
@@ -139,24 +129,6 @@ namespace System.Management.Automation
 
     public class PSDataCollection<T> : Collection<T>
     {
-    }
-
-    /// <summary>
-    /// An object that the script wrote to its output, as its text.
-    /// </summary>
-    public class PSObject
-    {
-        private readonly string text;
-
-        internal PSObject(string text)
-        {
-            this.text = text;
-        }
-
-        public override string ToString()
-        {
-            return text;
-        }
     }
 
     /// <summary>
