@@ -8,12 +8,10 @@
 #include <spawn.h>
 #include <stdint.h>
 #include <stdlib.h>
-#include <string.h>
 #include <sys/wait.h>
-#include <unistd.h>
 
-#define TRUST_E_NOSIGNATURE 0x800B0100u
-#define CERT_E_UNTRUSTEDROOT 0x800B0109u
+/* Every refusal is this generic trust failure: callers only tell 0 from the rest. */
+#define TRUST_E_FAIL 0x800B010Bu
 
 extern char **environ;
 
@@ -38,42 +36,24 @@ typedef struct
     WINTRUST_FILE_INFO *pFile;
 } WINTRUST_DATA;
 
-/* osslsigncode's standard output is dropped; its error output tells an unsigned file apart. */
+/* osslsigncode's output is dropped; its exit code decides. */
 uint32_t WinVerifyTrust(void *hwnd, void *action, WINTRUST_DATA *data)
 {
     const char *ca = getenv("WINTRUST_CA_FILE");
     char *argv[] = { "osslsigncode", "verify", "-CAfile", (char *)(ca && *ca ? ca : "/etc/ssl/certs/ca-certificates.crt"),
         "-in", (char *)data->pFile->pcwszFilePath, NULL };
-    char err[4096], buf[4096];
-    size_t n = 0;
-    ssize_t r;
-    int fd[2], status = -1;
+    int status = -1;
     pid_t pid;
     posix_spawn_file_actions_t fa;
 
-    if (pipe(fd) != 0)
-        return CERT_E_UNTRUSTEDROOT;
     posix_spawn_file_actions_init(&fa);
     posix_spawn_file_actions_addopen(&fa, 1, "/dev/null", O_WRONLY, 0);
-    posix_spawn_file_actions_adddup2(&fa, fd[1], 2);
-    posix_spawn_file_actions_addclose(&fa, fd[0]);
-    posix_spawn_file_actions_addclose(&fa, fd[1]);
+    posix_spawn_file_actions_adddup2(&fa, 1, 2);
     if (posix_spawnp(&pid, "osslsigncode", &fa, NULL, argv, environ) != 0)
         pid = -1;
     posix_spawn_file_actions_destroy(&fa);
-    close(fd[1]);
-    while ((r = read(fd[0], buf, sizeof buf)) > 0 || (r < 0 && errno == EINTR))
-        if (r > 0 && n + r < sizeof err)
-        {
-            memcpy(err + n, buf, r);
-            n += r;
-        }
-    err[n] = 0;
-    close(fd[0]);
     if (pid > 0)
         while (waitpid(pid, &status, 0) < 0 && errno == EINTR)
             ;
-    if (pid > 0 && WIFEXITED(status) && WEXITSTATUS(status) == 0)
-        return 0;
-    return strstr(err, "No signature found") ? TRUST_E_NOSIGNATURE : CERT_E_UNTRUSTEDROOT;
+    return pid > 0 && WIFEXITED(status) && WEXITSTATUS(status) == 0 ? 0 : TRUST_E_FAIL;
 }
