@@ -33,8 +33,6 @@ namespace IntuneWinAppUtil
             }
             if (source == null || setup == null || output == null)
                 return Fail("usage: IntuneWinAppUtil -c <source folder> -s <setup file> -o <output folder> [-q]");
-            if (!Directory.Exists(source))
-                return Fail("source folder '" + source + "' does not exist");
             if (!File.Exists(Path.Combine(source, setup)))
                 return Fail("setup file '" + setup + "' does not exist in '" + source + "'");
             try
