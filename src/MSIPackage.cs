@@ -28,7 +28,6 @@ namespace SetupBootstrapper
         {
         }
 
-        public bool Hidden { get; set; }
         public bool FullUI { get; set; }
         public bool Replace { get; set; }
         public bool Mandatory { get; set; }

@@ -539,7 +539,6 @@ namespace SetupBootstrapper
             }
             MSIPackage msi = hook(new MSIPackage(file, uiOptions, InstallLog, lookup(Config.Remove, name) ?? ""));
             msi.Disabled = listed(Config.Disabled, name);
-            msi.Hidden = listed(Config.Hidden, name);
             msi.FullUI = listed(Config.FullUiList, name);
             msi.Upgrade = listed(Config.UpgradeList, name);
             msi.Update = listed(Config.UpdateList, name);
