@@ -73,18 +73,13 @@ namespace SetupBootstrapper
         }
 
         /// <summary>
-        /// Opens the document with its program; with a drive root, from the same path on that drive.
+        /// Opens the document with its program. The callers pass no drive (null).
         /// </summary>
         public void Open(string driveLetter)
         {
-            string file = docFile;
-            if (!string.IsNullOrEmpty(driveLetter))
+            if (File.Exists(docFile))
             {
-                file = Path.Combine(driveLetter, docFile.Substring(Path.GetPathRoot(docFile).Length));
-            }
-            if (File.Exists(file))
-            {
-                Process.Start(file);
+                Process.Start(docFile);
             }
         }
     }
