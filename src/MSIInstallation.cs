@@ -153,7 +153,7 @@ namespace SetupBootstrapper
         {
             Installer.SetInternalUI(uiOptions);
             ExternalUIHandler previous = Installer.SetExternalUI(actionStartHandler, ilm);
-            if (verbose && log != null)
+            if (verbose)
             {
                 Installer.EnableLog(ilm, System.IO.Path.Combine(log.Directory, Name + ".log"));
             }
