@@ -20,7 +20,7 @@ namespace SetupBootstrapper
         private List<MSIFeature> selectionFeatures;
         private Dictionary<string, long> featureSizes;
         private bool update;
-        private readonly List<object> selections = new List<object>();
+        private readonly List<CustomSelectionForm> selections = new List<CustomSelectionForm>();
 
         #endregion
 
@@ -117,7 +117,7 @@ namespace SetupBootstrapper
         /// <summary>
         /// The rows of child packages register here and follow each new request of this package.
         /// </summary>
-        public void AddSelections(object selection)
+        public void AddSelections(CustomSelectionForm selection)
         {
             selections.Add(selection);
         }
@@ -149,7 +149,7 @@ namespace SetupBootstrapper
                     request = req;
                     break;
             }
-            foreach (CustomSelectionForm row in selections.OfType<CustomSelectionForm>())
+            foreach (CustomSelectionForm row in selections)
             {
                 row.UpdateContols();
             }
