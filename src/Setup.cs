@@ -104,9 +104,10 @@ namespace SetupBootstrapper
         public MSIGroup MainGroup { get { return Groups.FirstOrDefault(g => g.MsiFiles.Any(f => sameName(f, Config.MainMSI))); } }
         public MSIPackage MainMsiPackage { get { return msiPackages.FirstOrDefault(p => sameName(p.PackageFile, Config.MainMSI)); } }
         /// <summary>
-        /// The patches that no package of the product takes as its Patch.
+        /// The patches that no running package of the product installs as its Patch (PATCH=), so
+        /// that a patch of an installed product still runs on its own.
         /// </summary>
-        public List<MSPPackage> MspPackages { get { return mspPackages.Where(p => !msiPackages.Any(m => m.Patch == p)).ToList(); } }
+        public List<MSPPackage> MspPackages { get { return mspPackages.Where(p => !msiPackages.Any(m => m.Patch == p && runs(m.Request))).ToList(); } }
         /// <summary>
         /// The updates that CheckUpdates found.
         /// </summary>
