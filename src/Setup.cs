@@ -195,9 +195,11 @@ namespace SetupBootstrapper
                     parent.InstallPrio = child.InstallPrio - 1;
                 }
             }
+            // A disabled group's packages of every platform are disabled; the group's own request
+            // reaches only its members for x64 (ConfigLoader makes every group for x64).
             foreach (MSIGroup group in Config.Groups.Where(g => !admin && listed(Config.Disabled, g.Name)))
             {
-                group.SetRequest(Request.defaultDisable);
+                group.Packages("all").ForEach(p => p.SetRequest(Request.defaultDisable));
             }
         }
 
