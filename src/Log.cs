@@ -6,7 +6,7 @@ namespace SetupBootstrapper
 {
     /// <summary>
     /// The setup log: one text file, each line time-stamped. Without a path it lives in its own
-    /// folder under the temp folder, which also takes the packages' MSI logs when Verbose is set.
+    /// folder under the temp folder. The packages' MSI logs, when asked for, go to its folder.
     /// </summary>
     public class Log : IDisposable
     {
