@@ -78,7 +78,8 @@ namespace SetupBootstrapper
             {
                 os = config.X64_on_arm64 ? "x64" : "arm64";
             }
-            selectedPlatform = string.IsNullOrEmpty(config.DefaultPlatform) ? os : config.DefaultPlatform;
+            // Setup.xml's default platform counts on 64-bit Windows only; 32-bit Windows runs x86.
+            selectedPlatform = string.IsNullOrEmpty(config.DefaultPlatform) || !Win64 ? os : config.DefaultPlatform;
             string language = "_" + CultureInfo.CurrentUICulture.ThreeLetterISOLanguageName;
             LangSuffix = Assembly.GetExecutingAssembly().GetManifestResourceNames().Contains("SetupBootstrapper.Resources.Resources" + language + ".resources") ? language : "_eng";
         }
