@@ -78,7 +78,8 @@ namespace SetupBootstrapper
             {
                 os = config.X64_on_arm64 ? "x64" : "arm64";
             }
-            selectedPlatform = string.IsNullOrEmpty(config.DefaultPlatform) ? os : config.DefaultPlatform;
+            // Setup.xml's default platform counts on 64-bit Windows only; 32-bit Windows runs x86.
+            selectedPlatform = string.IsNullOrEmpty(config.DefaultPlatform) || !Win64 ? os : config.DefaultPlatform;
             string language = "_" + CultureInfo.CurrentUICulture.ThreeLetterISOLanguageName;
             LangSuffix = Assembly.GetExecutingAssembly().GetManifestResourceNames().Contains("SetupBootstrapper.Resources.Resources" + language + ".resources") ? language : "_eng";
         }
@@ -104,9 +105,10 @@ namespace SetupBootstrapper
         public MSIGroup MainGroup { get { return Groups.FirstOrDefault(g => g.MsiFiles.Any(f => sameName(f, Config.MainMSI))); } }
         public MSIPackage MainMsiPackage { get { return msiPackages.FirstOrDefault(p => sameName(p.PackageFile, Config.MainMSI)); } }
         /// <summary>
-        /// The patches that no package of the product takes as its Patch.
+        /// The patches that no running package of the product installs as its Patch (PATCH=), so
+        /// that a patch of an installed product still runs on its own.
         /// </summary>
-        public List<MSPPackage> MspPackages { get { return mspPackages.Where(p => !msiPackages.Any(m => m.Patch == p)).ToList(); } }
+        public List<MSPPackage> MspPackages { get { return mspPackages.Where(p => !msiPackages.Any(m => m.Patch == p && runs(m.Request))).ToList(); } }
         /// <summary>
         /// The updates that CheckUpdates found.
         /// </summary>
@@ -194,9 +196,11 @@ namespace SetupBootstrapper
                     parent.InstallPrio = child.InstallPrio - 1;
                 }
             }
+            // A disabled group's packages of every platform are disabled; the group's own request
+            // reaches only its members for x64 (ConfigLoader makes every group for x64).
             foreach (MSIGroup group in Config.Groups.Where(g => !admin && listed(Config.Disabled, g.Name)))
             {
-                group.SetRequest(Request.defaultDisable);
+                group.Packages("all").ForEach(p => p.SetRequest(Request.defaultDisable));
             }
         }
 
@@ -539,7 +543,6 @@ namespace SetupBootstrapper
             }
             MSIPackage msi = hook(new MSIPackage(file, uiOptions, InstallLog, lookup(Config.Remove, name) ?? ""));
             msi.Disabled = listed(Config.Disabled, name);
-            msi.Hidden = listed(Config.Hidden, name);
             msi.FullUI = listed(Config.FullUiList, name);
             msi.Upgrade = listed(Config.UpgradeList, name);
             msi.Update = listed(Config.UpdateList, name);
