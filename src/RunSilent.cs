@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Xml.Linq;
 using SetupBootstrapper.Includes;
 
@@ -56,7 +58,8 @@ namespace SetupBootstrapper
                 ConfigLoader config = new ConfigLoader(options.baseDir, options.artifactInfoFile, options.logPath);
                 config.SilentMode = true;
                 Setup setup = new Setup(options.baseDir, config);
-                setup.MsiStatusUpdate += (status, actuator) => Console.WriteLine(actuator + ": " + status);
+                LocalizedMessages.Initialize(new ResourceManager("SetupBootstrapper.Resources.Resources" + setup.LangSuffix, Assembly.GetExecutingAssembly()));
+                setup.MsiStatusUpdate += (status, actuator) => Console.WriteLine(actuator + ": " + LocalizedMessages.Resolve(status));
                 setup.NextPackage += (package, group) => package.ReportError += (product, error, message, code) => failed(product, error + " " + message, code, 100);
                 setup.GetMsiPackages(null);
                 if (!string.IsNullOrEmpty(options.platform))
