@@ -61,7 +61,8 @@ namespace WixToolset.Dtf.WindowsInstaller
 
         /// <summary>
         /// Installs the package, or with ACTION=ADMIN makes an admin image in TARGETDIR, with REMOVE=ALL
-        /// removes its product, with PATCH=a.msp;b.msp records the patches against its product.
+        /// removes its product. With PATCH=a.msp;b.msp it installs the product when it is not installed
+        /// yet, then records the patches against it.
         /// </summary>
         public static void InstallProduct(string packagePath, string commandLine)
         {
@@ -100,16 +101,16 @@ namespace WixToolset.Dtf.WindowsInstaller
                     {
                         Uninstall(code);
                     }
-                    else if (Get(cmd, "PATCH") != "")
+                    else
                     {
-                        foreach (string patch in cmd["PATCH"].Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                        if (Get(cmd, "PATCH") == "" || !new ProductInstallation(code).IsInstalled)
+                        {
+                            Install(db, packagePath, props, cmd);
+                        }
+                        foreach (string patch in Get(cmd, "PATCH").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                         {
                             RecordPatch(code, patch);
                         }
-                    }
-                    else
-                    {
-                        Install(db, packagePath, props, cmd);
                     }
                 }
             });
@@ -210,6 +211,16 @@ namespace WixToolset.Dtf.WindowsInstaller
             }
         }
 
+        /// <summary>
+        /// Resets the progress as the engine does: once while it writes its script (field 4 = 1),
+        /// then for the execution, whose "1: 2" increments follow.
+        /// </summary>
+        private static void ResetProgress(long total)
+        {
+            Message(InstallMessage.Progress, "1: 0 2: " + total + " 3: 0 4: 1");
+            Message(InstallMessage.Progress, "1: 0 2: " + total + " 3: 0 4: 0");
+        }
+
         private static void Action(string name, string description)
         {
             Message(InstallMessage.ActionStart, "Action " + DateTime.Now.ToString("HH:mm:ss") + ": " + name + ". " + description);
@@ -307,7 +318,7 @@ namespace WixToolset.Dtf.WindowsInstaller
                 }
                 string prefix = dirKey == "TARGETDIR" ? "" : FindPrefix(db, dirKey, extracted);
                 Action("InstallFiles", "Copying new files");
-                Message(InstallMessage.Progress, "1: 0 2: " + extracted.Sum(f => new FileInfo(Path.Combine(temp, f)).Length) + " 3: 0 4: 0");
+                ResetProgress(extracted.Sum(f => new FileInfo(Path.Combine(temp, f)).Length));
                 foreach (string file in extracted)
                 {
                     string dest = prefix != null && file.StartsWith(prefix) ? Path.Combine(target, file.Substring(prefix.Length)) : Path.Combine(outside, file);
@@ -381,7 +392,7 @@ namespace WixToolset.Dtf.WindowsInstaller
             }
             Action("RemoveFiles", "Removing files");
             List<string> files = product.Files.Where(File.Exists).ToList();
-            Message(InstallMessage.Progress, "1: 0 2: " + files.Sum(f => new FileInfo(f).Length) + " 3: 0 4: 0");
+            ResetProgress(files.Sum(f => new FileInfo(f).Length));
             string defaultFolder = Path.Combine(RegistryFolder, product.ProductCode.Trim('{', '}'));
             foreach (string file in files)
             {
