@@ -45,11 +45,17 @@ namespace SetupBootstrapper
         }
 
         /// <summary>
-        /// Looks for the package on a drive with this disk's volume label, raising DiskChange until
-        /// one holds it. NewPath is then the package file there. False when the handler gives up.
+        /// Takes the package file where it was found when it is there; else looks for it on a drive
+        /// with this disk's volume label, raising DiskChange until one holds it. NewPath is then the
+        /// package file. False when the handler gives up.
         /// </summary>
         public bool RequestDisk(string packageFile, string packageName)
         {
+            if (File.Exists(packageFile))
+            {
+                NewPath = packageFile;
+                return true;
+            }
             string relative = packageFile.Substring(Path.GetPathRoot(packageFile).Length);
             while (true)
             {

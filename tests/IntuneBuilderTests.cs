@@ -35,11 +35,13 @@ namespace SetupBootstrapper.Tests
         }
 
         [Fact]
-        public void BuildPacksTheSourceFolderWithTheSignedTool()
+        public void BuildPacksTheSourceFolderWithTheSignedToolAndReplacesAnEarlierBuild()
         {
             TestTools.Sign(dir, tool, "out/IntuneWinAppUtil.exe");
             Assert.True(NewBuilder().Build());
+            Assert.True(NewBuilder().Build());
             Assert.Empty(errors);
+            Assert.False(File.Exists(Path.Combine(dir, "out", "Setup.intunewin")));
             using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(dir, "out", "App.intunewin")))
             {
                 Assert.Equal(new[] { "Installer/a.msi", "Setup.exe" }, zip.Entries.Select(e => e.FullName.Replace('\\', '/')).OrderBy(n => n));

@@ -130,9 +130,10 @@ namespace SetupBootstrapper.Includes{
             // finalize 
             progressUpdate(new string[] { "1:", "8", "2:", "90", "3:", "0", "4:", "0" }); 
             // The tool names its output after the setup file, such as "setup.intunewin" in the
-            // output folder. File.Move throws if Output_file already exists, and nothing here
-            // catches that.
-            File.Move(Path.Combine(Path.GetDirectoryName(this.options.Output_file), Path.GetFileNameWithoutExtension(this.options.Setup_file) + ".intunewin"), this.options.Output_file);
+            // output folder. It replaces an Output_file of an earlier build.
+            string built = Path.Combine(Path.GetDirectoryName(this.options.Output_file), Path.GetFileNameWithoutExtension(this.options.Setup_file) + ".intunewin");
+            if (!string.Equals(built, this.options.Output_file, StringComparison.OrdinalIgnoreCase)) File.Delete(this.options.Output_file);
+            File.Move(built, this.options.Output_file);
             progressUpdate(new string[] { "1:", "8", "2:", "95", "3:", "0", "4:", "0" }); 
 
             // success
