@@ -40,19 +40,13 @@ namespace SetupBootstrapper.Tests
         }
 
         [Fact]
-        public void ArchiveInfoGivesStateSizeAndDefaultPath()
+        public void InstallCopiesTheContentAndUninstallRemovesIt()
         {
             LibraryManager library = Library(tool);
             Assert.Equal(State.Absent, library.Installstate);
             Assert.Equal(4000, library.NecessaryDiskSpace);
             Assert.Equal(Path.Combine(dir, "root", "libraries").ToLower(), library.DefaultTargetPath);
             Assert.Equal(Request.install, library.Request);
-        }
-
-        [Fact]
-        public void InstallCopiesTheContentAndUninstallRemovesIt()
-        {
-            LibraryManager library = Library(tool);
             Assert.True(library.RunInstallation(false, false));
             Assert.Equal(Request.done, library.Request);
             Assert.Equal(3000, new FileInfo(Path.Combine(library.DefaultTargetPath, "a.bin")).Length);

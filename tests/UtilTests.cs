@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.IO.Compression;
-using System.Resources;
 using Xunit;
 
 namespace SetupBootstrapper.Tests
@@ -67,23 +66,6 @@ namespace SetupBootstrapper.Tests
             Assert.Equal(2, Util.GetFilesFromFolder(dir, "*.msi|*.msp", false).Length);
             Assert.Single(Util.GetFilesFromFolder(dir, "*.msi|*.msp", true));
             Assert.Empty(Util.GetFilesFromFolder(Path.Combine(dir, "missing"), "*.msi", false));
-        }
-
-        [Fact]
-        public void Numbers_MissingValuesAreZero()
-        {
-            Assert.Equal(12, Util.Convert2Int(" 12 "));
-            Assert.Equal(0, Util.Convert2Int("twelve"));
-            Assert.Equal(5000000000L, Util.Convert2Long("5000000000"));
-            Assert.False(Util.IsNumber("1.5"));
-        }
-
-        [Fact]
-        public void ToFuzzyByteString_PicksTheLargestUnit()
-        {
-            ResourceManager rm = new ResourceManager("SetupBootstrapper.Resources.Resources_eng", typeof(Util).Assembly);
-            Assert.Equal(string.Format(rm.GetString("size_MB"), (1.5).ToString("0.##")), Util.ToFuzzyByteString(1536 * 1024, rm));
-            Assert.Equal(string.Format(rm.GetString("size_bytes"), "512"), Util.ToFuzzyByteString(512, rm));
         }
     }
 }

@@ -115,12 +115,6 @@ namespace SetupBootstrapper.Resources {
             }
         }
         
-        internal static string btn_Browse {
-            get {
-                return ResourceManager.GetString("btn_Browse", resourceCulture);
-            }
-        }
-        
         internal static string btn_Cancel {
             get {
                 return ResourceManager.GetString("btn_Cancel", resourceCulture);
@@ -721,12 +715,6 @@ namespace SetupBootstrapper.Resources {
             }
         }
         
-        internal static string setup_failed {
-            get {
-                return ResourceManager.GetString("setup_failed", resourceCulture);
-            }
-        }
-        
         internal static string SetupString {
             get {
                 return ResourceManager.GetString("SetupString", resourceCulture);
@@ -868,12 +856,6 @@ namespace SetupBootstrapper.Resources {
         internal static string versionLabel {
             get {
                 return ResourceManager.GetString("versionLabel", resourceCulture);
-            }
-        }
-        
-        internal static string versionLabelAlready {
-            get {
-                return ResourceManager.GetString("versionLabelAlready", resourceCulture);
             }
         }
     }

@@ -3,22 +3,12 @@
 using System.IO;
 using System.IO.Compression;
 
-namespace WixToolset.Dtf.Compression
-{
-    /// <summary>
-    /// An archive file (here only the base of ZipInfo).
-    /// </summary>
-    public abstract class ArchiveInfo
-    {
-    }
-}
-
 namespace WixToolset.Dtf.Compression.Zip
 {
     /// <summary>
     /// A zip archive.
     /// </summary>
-    public class ZipInfo : ArchiveInfo
+    public class ZipInfo
     {
         private readonly string path;
 
