@@ -1,4 +1,4 @@
-// Stand-in for WixToolset.Dtf (Compression, Compression.Zip) used when building off Windows:
+// Stand-in for WixToolset.Dtf (Compression.Zip) used when building off Windows:
 // zip archives unpacked with System.IO.Compression.
 using System.IO;
 using System.IO.Compression;
