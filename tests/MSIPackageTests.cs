@@ -13,8 +13,8 @@ namespace SetupBootstrapper.Tests
     /// </summary>
     public class MSIPackageTests : IDisposable
     {
-        private const string Code = "{11111111-2222-3333-4444-555555555555}";
-        private const string UpgradeCode = "{AAAAAAAA-2222-3333-4444-555555555555}";
+        internal const string Code = "{11111111-2222-3333-4444-555555555555}";
+        internal const string UpgradeCode = "{AAAAAAAA-2222-3333-4444-555555555555}";
         private const string Wxs = @"<?xml version='1.0' encoding='utf-8'?>
 <Wix xmlns='http://schemas.microsoft.com/wix/2006/wi'>
   <Product Id='{0}' Name='Cytador Demo' Version='{1}' Manufacturer='Cytador' UpgradeCode='{2}' Language='1033'>
@@ -39,7 +39,7 @@ namespace SetupBootstrapper.Tests
   </Product>
 </Wix>";
 
-        private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        internal readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         private readonly Log log;
         private readonly List<string> events = new List<string>();
 
@@ -194,16 +194,23 @@ namespace SetupBootstrapper.Tests
         /// Builds name.msi with wixl from the template: product code, version, upgrade code,
         /// architecture and extra elements (a launch condition) as given.
         /// </summary>
-        private string Msi(string name, string code = Code, string version = "1.2.3", string arch = "x64", string condition = "")
+        internal string Msi(string name, string code = Code, string version = "1.2.3", string arch = "x64", string condition = "")
         {
             File.WriteAllText(Path.Combine(dir, name + ".wxs"), string.Format(Wxs, code, version, UpgradeCode, condition));
             TestTools.Run(dir, "wixl", "-a " + arch + " -o " + name + ".msi " + name + ".wxs");
             return Path.Combine(dir, name + ".msi");
         }
 
-        private MSIPackage Package(string msi)
+        internal MSIPackage Package(string msi)
         {
-            MSIPackage package = new MSIPackage(msi, InstallUIOptions.Silent, log);
+            return Hook(new MSIPackage(msi, InstallUIOptions.Silent, log));
+        }
+
+        /// <summary>
+        /// Gives each event of the package a handler, as Setup does; the status and errors go to events.
+        /// </summary>
+        internal T Hook<T>(T package) where T : MSIInstallation
+        {
             package.PackageStatusUpdate += (status, name) => events.Add(status);
             package.NewMsiMessage += message => { };
             package.MsiProgessUpdate += progress => { };

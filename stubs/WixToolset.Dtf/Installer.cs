@@ -418,16 +418,34 @@ namespace WixToolset.Dtf.WindowsInstaller
             {
                 throw new InstallerException(1605, "This action is only valid for products that are currently installed: " + productCode);
             }
-            using (new Package.PatchPackage(patchPackage))
+            // The product takes the version that the patch's first transform brings: the part after
+            // the product code in the second entry of its revision number ("{code}old;{code}new;{upgrade}").
+            string version;
+            string transformFile = Path.GetTempFileName();
+            try
             {
-                // opening checks that the patch is a valid package
+                using (Package.PatchPackage patch = new Package.PatchPackage(patchPackage))
+                {
+                    patch.ExtractTransform(patch.GetTransforms().First(t => !t.StartsWith("#")), transformFile);
+                }
+                using (SummaryInfo transform = new SummaryInfo(transformFile, false))
+                {
+                    version = transform.RevisionNumber.Split(';')[1].Substring(38);
+                }
+            }
+            finally
+            {
+                File.Delete(transformFile);
             }
             Action("PublishProduct", "Publishing product information");
             string line = "Patch=" + Path.GetFullPath(patchPackage);
-            if (!File.ReadAllLines(RecordFile(productCode)).Contains(line))
+            List<string> lines = File.ReadAllLines(RecordFile(productCode))
+                .Select(l => l.StartsWith("ProductVersion=") ? "ProductVersion=" + version : l).ToList();
+            if (!lines.Contains(line))
             {
-                File.AppendAllText(RecordFile(productCode), line + Environment.NewLine);
+                lines.Add(line);
             }
+            File.WriteAllLines(RecordFile(productCode), lines);
         }
     }
 
