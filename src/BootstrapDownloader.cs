@@ -47,7 +47,7 @@ namespace SetupBootstrapper
             get { return downloadPackages; }
         }
 
-        private Stopwatch bootstrapResponse = null;
+        private Stopwatch bootstrapResponse = new Stopwatch();
 
 
         public BootstrapDownloader(string selectedPlatform, string bootstrapDownloader, string downloadID)
@@ -184,7 +184,7 @@ namespace SetupBootstrapper
                     }
                     catch (Exception)
                     {
-                        DownloadReady(DownloadState.Failed);
+                        // No result file then, so the completion handler reports Failed.
                     }
                 }
 
@@ -195,10 +195,6 @@ namespace SetupBootstrapper
 
             };
 
-            bootstrapBackgroundWorker.RunWorkerAsync();
-
-            // Hooked after RunWorkerAsync. A very short DoWork could in principle finish first,
-            // though completion is raised through the posting context.
             bootstrapBackgroundWorker.RunWorkerCompleted += (object o,RunWorkerCompletedEventArgs args) =>
             {
                 // Reads progress one last time so the final percentage is reported before the
@@ -207,6 +203,9 @@ namespace SetupBootstrapper
                 bootstrapTimer.Enabled = false;
                
                 bootstrapResponse.Stop();
+                if (bootstrapProgress != null)
+                    bootstrapProgress.Dispose();
+                bootstrapProgress = null;
 
                 DownloadState state = bootstrapResult;
                 // Package download runs only when bootstrap succeeded and reported an existing
@@ -219,6 +218,8 @@ namespace SetupBootstrapper
                 else
                     DownloadReady(state);
             };
+
+            bootstrapBackgroundWorker.RunWorkerAsync();
 
             bootstrapTimer.Elapsed += checkProgressFromXml;
             // Polls the progress file about once a second on a thread-pool thread. The handler
@@ -249,10 +250,9 @@ namespace SetupBootstrapper
                 }
                 catch (Exception)
                 {
-                    // After a start failure the result file is still read below, so DownloadReady
-                    // can be raised twice.
-                    DownloadReady(DownloadState.Failed);
+                    // After a start failure there is no result file, so Failed is reported below.
                 }
+                packageDownloadProgress.Dispose();
             }
 
             if(packageDownloaderResult == true)

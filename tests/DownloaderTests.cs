@@ -40,6 +40,20 @@ namespace SetupBootstrapper.Tests
             Assert.Equal(DownloadState.Failed, Download(package));
         }
 
+        [Fact]
+        public void ABootstrapDownloaderThatCannotRunIsReportedAsFailed()
+        {
+            // An empty tool path fails before the process (and its heartbeat stopwatch) starts.
+            DownloadState result = DownloadState.Unknown;
+            ManualResetEvent ready = new ManualResetEvent(false);
+            BootstrapDownloader downloader = new BootstrapDownloader("x64", "", "client");
+            downloader.CompletedownloadProgessUpdate += (percent, received, total) => { };
+            downloader.DownloadReady += state => { result = state; ready.Set(); return true; };
+            Assert.True(downloader.StartDownload());
+            Assert.True(ready.WaitOne(30000));
+            Assert.Equal(DownloadState.Failed, result);
+        }
+
         private static DownloadState Download(DownloadPackage package)
         {
             DownloadState result = DownloadState.Unknown;
