@@ -81,10 +81,11 @@ namespace SetupBootstrapper
 
         private void package_DownloadProgessUpdate(DownloadProgressChangedEventArgs e)
         {
-            completeDownloadProgress = e.ProgressPercentage / downloadpackages.Count;
+            // Finished packages count in full, so the overall value runs once from 0 to 100.
+            completeDownloadProgress = (currentDownloadpackage * 100 + e.ProgressPercentage) / downloadpackages.Count;
 
             
-            CompletedownloadProgessUpdate.Invoke(e.ProgressPercentage, e.BytesReceived, e.TotalBytesToReceive);
+            CompletedownloadProgessUpdate.Invoke(completeDownloadProgress, e.BytesReceived, e.TotalBytesToReceive);
         }
         
         public void CancelDownloads()
