@@ -170,7 +170,7 @@ namespace SetupBootstrapper
             billboardT = 7;
             installDocument = new Document("empty");
             finishDocument = new Document("empty");
-            videoFile = new VideoFile( baseDir );         
+            videoFile = new VideoFile( this.baseDir );         
 
             // Setup.xml is searched and parsed after the defaults above are set, so any value it
             // gives overrides them. When no Setup.xml is found, parsing is skipped and the
@@ -468,6 +468,7 @@ namespace SetupBootstrapper
             // Kept across elements, so a feature element applies to the msiPackage read last
             // before it.
             string msiName = "";
+            using (reader)
             while (reader.Read())
             {
                 switch (reader.NodeType)
@@ -485,14 +486,14 @@ namespace SetupBootstrapper
                                     {
                                         mainMSI = reader.Value; ;
                                     }
-                                }
-                                if (reader.Name == "id")
-                                {
-                                    productId = reader.Value;
-                                }
-                                if (reader.Name == "arm64compatible" && reader.Value == "true")
-                                {
-                                    x64_on_arm64 = true;
+                                    if (reader.Name == "id")
+                                    {
+                                        productId = reader.Value;
+                                    }
+                                    if (reader.Name == "arm64compatible" && reader.Value == "true")
+                                    {
+                                        x64_on_arm64 = true;
+                                    }
                                 }
                                 break;
                             case "title":
@@ -552,14 +553,14 @@ namespace SetupBootstrapper
                                         // disabled is true if <playback> is set to true
                                         videoFile.Disabled = true;
                                     }
-                                }
-                                if (reader.Name == "file")
-                                {
-                                    videoFile.FilePath = reader.Value;
-                                }
-                                if (reader.Name == "volume" && Util.IsNumber(reader.Value) && (videoFile != null))
-                                {
-                                    videoFile.Volume = Convert.ToInt32(reader.Value);
+                                    if (reader.Name == "file")
+                                    {
+                                        videoFile.FilePath = reader.Value;
+                                    }
+                                    if (reader.Name == "volume" && Util.IsNumber(reader.Value) && (videoFile != null))
+                                    {
+                                        videoFile.Volume = Convert.ToInt32(reader.Value);
+                                    }
                                 }
                                 break;
                             case "document":
@@ -634,18 +635,20 @@ namespace SetupBootstrapper
                                         // Every group is created with the fixed platform "x64".
                                         group = new MSIGroup(reader.Value, "x64");
                                     }
-                                }
-                                if (reader.Name == "default" && reader.Value == "disabled")
-                                {
-                                    disabled.Add(group.Name);
-                                }
-                                if (reader.Name == "Disk" && Util.IsNumber(reader.Value))
-                                {
-                                    group.Media = this.Media[Convert.ToInt32(reader.Value) - 2];
-                                }
-                                if (reader.Name == "parent")
-                                {
-                                    parents.Add(group.Name, reader.Value);
+                                    // These need the group, so name must come before them; a
+                                    // group without a name gets none of them.
+                                    if (reader.Name == "default" && reader.Value == "disabled" && group != null)
+                                    {
+                                        disabled.Add(group.Name);
+                                    }
+                                    if (reader.Name == "Disk" && Util.IsNumber(reader.Value) && group != null)
+                                    {
+                                        group.Media = this.Media[Convert.ToInt32(reader.Value) - 2];
+                                    }
+                                    if (reader.Name == "parent" && group != null)
+                                    {
+                                        parents.Add(group.Name, reader.Value);
+                                    }
                                 }
                                 break;
                             case "msiPackage":
