@@ -168,7 +168,7 @@ namespace SetupBootstrapper
                     }
                     else if (arg == "--resultXML")
                     {
-                        string resultXMLpath = Util.ConvertPath(e.Args[i + 1]);
+                        string resultXMLpath = Util.ConvertPath(e.Args.Length > (i + 1) ? e.Args[i + 1] : "");
                         if (Util.IsValidFilePath(resultXMLpath) && Path.HasExtension(resultXMLpath))
                         {
                             xmlpath = resultXMLpath;
@@ -181,7 +181,7 @@ namespace SetupBootstrapper
                     }
                     else if (arg == "--artifactInfo")
                     {
-                        string infoFile = Util.ConvertPath(e.Args[i + 1]);
+                        string infoFile = Util.ConvertPath(e.Args.Length > (i + 1) ? e.Args[i + 1] : "");
                         if (Util.IsValidFilePath(infoFile))
                         {
                             if (File.Exists(infoFile))
@@ -196,7 +196,7 @@ namespace SetupBootstrapper
                     }
                     if (arg == "--status-file")
                     {
-                      string statusFile = Util.ConvertPath(e.Args[(i + 1)]);
+                      string statusFile = Util.ConvertPath(e.Args.Length > (i + 1) ? e.Args[(i + 1)] : "");
                       if (Util.IsValidFilePath(statusFile))
                       {
                         options.statusFile = statusFile;
@@ -206,7 +206,7 @@ namespace SetupBootstrapper
                         Environment.Exit(ErrorCode.INVALID_STATUSFILE_PATH.GetHashCode());
                       }
                     }
-                    if(arg == "--artifact-id")
+                    if(arg == "--artifact-id" && e.Args.Length > (i + 1))
                     {
                         options.artifactId = e.Args[(i + 1)];
                     }
