@@ -103,14 +103,17 @@ namespace SetupBootstrapper
                     webRequest.AllowAutoRedirect = false;
                     System.Net.HttpWebResponse webResponse = (System.Net.HttpWebResponse)webRequest.GetResponse();
                     string url = webResponse.Headers["Location"];
+                    webResponse.Close();
                     if (url != null) { download_source = url; }
                 }
 
                 download_target = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetFileName(download_source));
                 client.DownloadFileAsync(new Uri(download_source), download_target);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // Shown and reset as a failed download.
+                client_DownloadFileCompleted(client, new AsyncCompletedEventArgs(ex, false, null));
                 return false;
             }
             return true;

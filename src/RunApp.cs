@@ -95,14 +95,17 @@ namespace SetupBootstrapper
 				}
 				process.StartInfo.CreateNoWindow = true;
 				process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-				// A failed start is ignored, and no wizard opens in that case.
+				// When the helper cannot start, the wizard opens in this process.
 				try
 				{
 					process.Start();
 				}
 				catch (System.Exception)
 				{
+					this.runningExe = "";
+					startSetup();
 				}
+				process.Dispose();
 			}
 		}
 	}

@@ -231,7 +231,8 @@ namespace SetupBootstrapper.Includes{
                     }
                 }
                 // write package list
-                this.writeSetupXml(targetfolder);
+                if(!this.writeSetupXml(targetfolder))
+                    return false;
              }catch{
                 return false;
             }
