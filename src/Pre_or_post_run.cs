@@ -4,6 +4,7 @@ using System.IO;
 using System.Management.Automation;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using WixToolset.Dtf.WindowsInstaller;
 
 namespace SetupBootstrapper
@@ -58,7 +59,8 @@ namespace SetupBootstrapper
         }
         public bool DependsOnPackage(WindowsInstallerPackage dependingPackage)
         {
-            string pattern_packageFile = packageFile.Replace("*", ".");
+            // '*' stands for any run of characters, '?' for one; the whole file name must match.
+            string pattern_packageFile = "^" + Regex.Escape(packageFile).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
             if (Regex.IsMatch(Path.GetFileName(dependingPackage.PackageFile), pattern_packageFile, RegexOptions.IgnoreCase))
             {
                 return true;
@@ -76,9 +78,12 @@ namespace SetupBootstrapper
             if(!resolve_filetorun_path(dependingPackage))
             {
                 log.Write(type.ToString() + "run: failed, file missing! " + fileToRun + "  parameter: " + parameter + "  ErrorCode: " + 10.ToString());
-                // A missing file, or a failed [targetdir] lookup, is only logged and counts as
-                // success.
-                return true;
+                // A missing file, or a failed [targetdir] lookup, fails like a failed run.
+                if (!ignoreReturn)
+                {
+                    reportError(dependingPackage.Name, "installation_failed", Path.GetFileName(fileToRun) + ": not found.", 230);
+                }
+                return ignoreReturn;
             }
             if (!AuthenticodeTools.IsTrusted(fileToRun))
             {
@@ -97,7 +102,7 @@ namespace SetupBootstrapper
         private bool run(WindowsInstallerPackage dependingPackage, Log log)
         {
             int exitCode;
-            if (fileToRun.EndsWith(".ps1"))
+            if (fileToRun.EndsWith(".ps1", StringComparison.OrdinalIgnoreCase))
             {
                 exitCode = run_powershell(log, dependingPackage.Name);
             }else{
@@ -156,10 +161,11 @@ namespace SetupBootstrapper
                     return 0;
                 }
 
-                // Standard output is read to the end before standard error. A child that fills the
-                // error pipe first could block this sequence.
+                // Standard error is read in the background while standard output is read to the
+                // end, so a child that fills either pipe cannot block.
+                Task<string> errorRead = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
-                string error = process.StandardError.ReadToEnd();
+                string error = errorRead.Result;
                 process.WaitForExit();
                 int exitCode = process.ExitCode;
                 process.Dispose();
@@ -206,6 +212,7 @@ namespace SetupBootstrapper
                     error += e.ToString() + "\n";
                     exitCode = 100;
                 }
+                ps.Dispose();
             }catch(Exception ex)
             {
                 error = ex.Message;

@@ -39,7 +39,8 @@ namespace SetupBootstrapper
         public bool DependsOnPackage(WindowsInstallerPackage dependingPackage)
         {
             // Check if it applies for this package
-            string matchPackageFile = packageFile.Replace( "*", "." );
+            // '*' stands for any run of characters, '?' for one; the whole file name must match.
+            string matchPackageFile = "^" + Regex.Escape( packageFile ).Replace( @"\*", ".*" ).Replace( @"\?", "." ) + "$";
             if( Regex.IsMatch(Path.GetFileName(dependingPackage.PackageFile), matchPackageFile, RegexOptions.IgnoreCase)==false)
                 return false;
             return true;
@@ -51,7 +52,11 @@ namespace SetupBootstrapper
                 return ignoreReturn;
 
             if( !checkFileExists( log ))
-                return true;
+            {
+                if (!ignoreReturn)
+                    reportError(dependingPackage.Name, "installation_failed", Path.GetFileName(fileToRun) + ": not found.", 230);
+                return ignoreReturn;
+            }
 
             // The signature is checked before anything is started, so an untrusted file never
             // runs. Error code 231 separates this case from a failed run (230).
@@ -73,9 +78,8 @@ namespace SetupBootstrapper
         {
             int errorCode;
 
-            // The suffix test is case-sensitive, so "x.PS1" is started as an executable instead of
-            // through PowerShell.
-            if (fileToRun.EndsWith(".ps1"))
+            // The suffix test ignores case, so "x.PS1" runs through PowerShell too.
+            if (fileToRun.EndsWith(".ps1", StringComparison.OrdinalIgnoreCase))
             {
                 errorCode = run_powershell(log, depending_package_name);
             }
@@ -113,11 +117,14 @@ namespace SetupBootstrapper
             try
             {
                 proc.Start();
-                // Standard output is read to the end before waiting, so the child cannot block on
-                // a full output pipe while we wait for it to exit.
+                // Standard error is drained in the background and standard output is read to the
+                // end before waiting, so the child cannot block on a full pipe while we wait for it
+                // to exit.
+                proc.BeginErrorReadLine();
                 message = proc.StandardOutput.ReadToEnd();
                 proc.WaitForExit();
                 errorCode = proc.ExitCode;
+                proc.Dispose();
             }
             catch (System.Exception)
             {
@@ -163,6 +170,7 @@ namespace SetupBootstrapper
                     errorMessage += errorItem.ToString() + "\n";
                     returnValue = 100;
                 }
+                powerShell.Dispose();
             }
             catch (System.Exception e)
             {

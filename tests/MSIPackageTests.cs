@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using WixToolset.Dtf.WindowsInstaller;
 using Xunit;
 
@@ -135,9 +136,10 @@ namespace SetupBootstrapper.Tests
         [Fact]
         public void PreRunsRunSignedFilesAndRefuseAnUnsignedOne()
         {
-            // A program and a script that write the file named by their argument, signed by a
-            // test CA that is trusted only through WINTRUST_CA_FILE.
-            File.WriteAllText(Path.Combine(dir, "run.cs"), "class P { static void Main(string[] a) { System.IO.File.WriteAllText(a[0], \"exe\"); } }");
+            // A program and a script that write the file named by their argument (the program
+            // after more standard error than a pipe holds), signed by a test CA that is trusted
+            // only through WINTRUST_CA_FILE.
+            File.WriteAllText(Path.Combine(dir, "run.cs"), "class P { static void Main(string[] a) { System.Console.Error.Write(new string('e', 200000)); System.IO.File.WriteAllText(a[0], \"exe\"); } }");
             File.WriteAllText(Path.Combine(dir, "run.ps1"), "param($out)\nSet-Content -Path $out -Value ps1\n");
             TestTools.Run(dir, "mcs", "-out:unsigned.exe run.cs");
             TestTools.MakeSigner(dir);
@@ -146,11 +148,24 @@ namespace SetupBootstrapper.Tests
             Environment.SetEnvironmentVariable("WINTRUST_CA_FILE", Path.Combine(dir, "ca.crt"));
 
             MSIPackage package = Package(Msi("demo"));
-            package.Add_pre_or_post_run(new Pre_or_post_run(pre_or_post_run_type.pre, Path.Combine(dir, "signed.exe"), Path.Combine(dir, "exe.out"), "demo.msi", true, false));
+            package.Add_pre_or_post_run(new Pre_or_post_run(pre_or_post_run_type.pre, Path.Combine(dir, "signed.exe"), Path.Combine(dir, "exe.out"), "de*.msi", true, false));
             package.Add_pre_or_post_run(new Pre_or_post_run(pre_or_post_run_type.pre, Path.Combine(dir, "signed.ps1"), Path.Combine(dir, "ps1.out"), "demo.msi", true, false));
-            Assert.True(package.RunInstallation(true, false));
+            Assert.True(Ends(() => package.RunInstallation(true, false)));
             Assert.Equal("exe", File.ReadAllText(Path.Combine(dir, "exe.out")));
             Assert.Equal("ps1", File.ReadAllText(Path.Combine(dir, "ps1.out")).Trim());
+
+            Prerun prerun = new Prerun(Path.Combine(dir, "signed.exe"), Path.Combine(dir, "prerun.out"), "de*.msi", false);
+            Prerun missing = new Prerun(Path.Combine(dir, "missing.exe"), "", "demo.msi", false);
+            Pre_or_post_run missingRun = new Pre_or_post_run(pre_or_post_run_type.pre, Path.Combine(dir, "missing.exe"), "", "demo.msi", true, false);
+            msiError report = (name, error, message, code) => events.Add(error + " " + code + " " + message);
+            prerun.ReportError += report;
+            missing.ReportError += report;
+            missingRun.ReportError += report;
+            Assert.True(Ends(() => prerun.Run(package, log)));
+            Assert.Equal("exe", File.ReadAllText(Path.Combine(dir, "prerun.out")));
+            Assert.False(missing.Run(package, log));
+            Assert.False(missingRun.Run(package, log));
+            Assert.Equal(2, events.Count(e => e == "installation_failed 230 missing.exe: not found."));
 
             string otherCode = "{33333333-2222-3333-4444-555555555555}";
             MSIPackage other = Package(Msi("other", otherCode));
@@ -188,6 +203,15 @@ namespace SetupBootstrapper.Tests
             Assert.Equal(3, group.Packages("all").Count);
             Assert.Equal(State.Absent, group.Installstate);
             Assert.Equal(Request.install, group.Request);
+        }
+
+        /// <summary>
+        /// Runs the step on a pool thread; false when it has not ended within a minute.
+        /// </summary>
+        internal static bool Ends(Func<bool> step)
+        {
+            Task<bool> run = Task.Run(step);
+            return run.Wait(TimeSpan.FromMinutes(1)) && run.Result;
         }
 
         /// <summary>
