@@ -107,10 +107,10 @@ namespace SetupBootstrapper
 
         public bool DependsOnPackage(WindowsInstallerPackage dependingPackage)
         {
-            // Each '*' becomes the regex '.', so it matches exactly one character, and the pattern
-            // is not anchored. For example, "App*.msi" matches any file name containing "App" plus
-            // one character plus "msi".
-            string pattern_packageFile = packageFile.Replace("*", ".");
+            // The pattern is matched against the whole file name: '*' stands for any run of
+            // characters, '?' for one, and all else is literal. For example, "App*.msi" matches
+            // "App_1.2.msi" but not "MyApp.msi".
+            string pattern_packageFile = "^" + Regex.Escape(packageFile).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
             if (Regex.IsMatch(System.IO.Path.GetFileName(dependingPackage.PackageFile), pattern_packageFile, RegexOptions.IgnoreCase))
             {
                 return true;
@@ -163,7 +163,7 @@ namespace SetupBootstrapper
                 else if (source.ToLower().Contains(".zip"))
                 {
                     //is a zip file content path
-                    string[] zip_and_path = Regex.Split(source, ".zip", RegexOptions.IgnoreCase);
+                    string[] zip_and_path = Regex.Split(source, @"\.zip", RegexOptions.IgnoreCase);
                     // The source is split at the first ".zip". For example, "C:\a\b.zip\sub\dir"
                     // gives the zip "C:\a\b.zip" and the inner path "sub\dir" with its slashes
                     // trimmed.

@@ -182,7 +182,7 @@ namespace SetupBootstrapper.Tests
             Directory.CreateDirectory(Path.Combine(dir, "data", "sub"));
             File.WriteAllText(Path.Combine(dir, "data", "sub", "c.txt"), "content");
             MSIPackage package = Package(Msi("demo"));
-            package.AddCopyFolder(new CopyFolder("demo.msi", "[INSTALLDIR]/content", "data"));
+            package.AddCopyFolder(new CopyFolder("de*.msi", "[INSTALLDIR]/content", "data"));
 
             Assert.True(package.RunInstallation(true, false));
             string target = Path.Combine(new ProductInstallation(Code).InstallLocation, "content");
