@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -191,11 +192,13 @@ namespace SetupBootstrapper
             try
             {
                 p.Start();
-                // Standard output is read before WaitForExit, so the child cannot block on a full
-                // pipe. Standard error is redirected but never read.
+                // Standard error is drained in the background and standard output is read before
+                // WaitForExit, so the child cannot block on a full pipe.
+                p.BeginErrorReadLine();
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 int exitCode = p.ExitCode;
+                p.Dispose();
                 Thread.Sleep(100);
                 return true;
             }
@@ -241,10 +244,10 @@ namespace SetupBootstrapper
         private bool install()
         {
             request = Request.inProgress;
-            // The pre-run step fails without setting the failure request, so the request stays
-            // inProgress.
+            // A failed pre-run step marks the request as failed.
             if (!run_pre_or_post_runs(pre_or_post_run_type.pre))
             {
+                request = Request.failure;
                 return false;
             }
             if (!uninstallReplacePackages())
@@ -274,6 +277,7 @@ namespace SetupBootstrapper
             timer.Enabled = true;
             bool success = runLibrarymanager(arguments);
             timer.Enabled = false;
+            timer.Dispose();
             // The progress file is read once more after the tool exits, so that the last
             // percentage is reported.
             getLMProgress();
@@ -295,15 +299,14 @@ namespace SetupBootstrapper
         private bool uninstall()
         {
             request = Request.inProgress;
-            // Uninstall takes the request from the tool's run alone and never looks at the
-            // progress file.
+            // Like install, uninstall needs the progress file's last line to be "complete".
             string arguments = "\"" + sourcePath + "\" -delete -supportanyfamily -progressFile \"" + progressFile + "\"";
             this.msiMessage(Name + " %todoUninstall%");
             progressUpdate(new string[] { "1:", "0", "2:", "0", "3:", "0", "4:", "7" });
             progressUpdate(new string[] { "1:", "1", "2:", "100", "3:", "1", "4:", "0" });
             lastProgress = 0;
             bool success = runLibrarymanager(arguments);
-            if (success)
+            if (success && copyFilesResult)
             {
                 request = Request.done;
                 return true;
@@ -356,8 +359,9 @@ namespace SetupBootstrapper
                 statusUpdate("%statDone%", Name);
                 success = true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                installLog.Write("LibraryManager: admin install of " + Name + " failed: " + e.Message);
                 request = Request.failure;
             }
             return success;
@@ -474,8 +478,8 @@ namespace SetupBootstrapper
             if (obj is LibraryManager)
             {
                 LibraryManager lm = (LibraryManager)obj;
-                // Objects are ordered by InstallPrio. Equal priorities, or a compare with another
-                // type, return a fixed nonzero value, so the result is not symmetric.
+                // Objects are ordered by InstallPrio; equal priorities compare as 0. A compare with
+                // another type returns a fixed nonzero value.
                 if (this.InstallPrio < lm.InstallPrio)
                 {
                     return -1;
@@ -484,6 +488,7 @@ namespace SetupBootstrapper
                 {
                     return 1;
                 }
+                return 0;
             }
             return -1244264;
         }
@@ -502,6 +507,7 @@ namespace SetupBootstrapper
         {
             getLMProgress();
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void getLMProgress()
         {
             int currentProgress = 0;
@@ -530,7 +536,7 @@ namespace SetupBootstrapper
                 if (System.IO.File.Exists(progressFile))
                 {
                     // There are two retries, and only for read errors. A readable last line that
-                    // is not "complete" causes an endless loop, because the counter never drops.
+                    // is not "complete" fails at once.
                     int numberOfRetries = 2;
                     while (numberOfRetries > 0)
                     {
@@ -542,6 +548,7 @@ namespace SetupBootstrapper
                                 numberOfRetries = 0;
                                 return true;
                             }
+                            return false;
                         }
                         catch
                         {

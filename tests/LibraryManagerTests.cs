@@ -91,6 +91,18 @@ namespace SetupBootstrapper.Tests
             Assert.Equal(Request.failure, library.Request);
         }
 
+        [Fact]
+        public void AToolThatEndsBeforeCompleteFailsTheInstall()
+        {
+            File.WriteAllText(Path.Combine(dir, "half.cs"), "class P { static void Main(string[] a) { int i = System.Array.IndexOf(a, \"-progressFile\"); if (i > 0) System.IO.File.WriteAllText(a[i + 1], \"50\\n\"); } }");
+            TestTools.Run(dir, "mcs", "-out:half.exe half.cs");
+            TestTools.Sign(dir, "half.exe", "signedhalf.exe");
+            LibraryManager library = Library(Path.Combine(dir, "signedhalf.exe"));
+            library.SetRequest(Request.install);
+            Assert.True(MSIPackageTests.Ends(() => !library.RunInstallation(false, false)));
+            Assert.Equal(Request.failure, library.Request);
+        }
+
         private LibraryManager Library(string bin)
         {
             LibraryManager library = new LibraryManager("Strings", content, "", "", null);
