@@ -67,13 +67,19 @@ namespace SetupBootstrapper {
         /// </summary>
         private bool checkDiskSpace(string path) {
 
-            // Throws for a path that gives no valid drive, such as an empty string.
-            DriveInfo driveInfo = new DriveInfo(path);
-            // Free space must be strictly greater than the cost; an exact fit is refused.
-            if ( driveInfo.TotalFreeSpace > customDir.GetCost(path) ) {
-                return true;
-            } else
-                MessageBox.Show(String.Format(rm.GetString("outOfDiskspaceText"), Util.ToFuzzyByteString((driveInfo.TotalFreeSpace - customDir.GetCost(path)) * -1, rm)));
+            try {
+                // Throws for a path that gives no valid drive (an empty, relative or network
+                // path), and for a drive that is missing or not ready; the path is then refused
+                // with the reason.
+                DriveInfo driveInfo = new DriveInfo(path);
+                // Free space must be strictly greater than the cost; an exact fit is refused.
+                if ( driveInfo.TotalFreeSpace > customDir.GetCost(path) ) {
+                    return true;
+                } else
+                    MessageBox.Show(String.Format(rm.GetString("outOfDiskspaceText"), Util.ToFuzzyByteString((driveInfo.TotalFreeSpace - customDir.GetCost(path)) * -1, rm)));
+            } catch ( Exception ex ) when ( ex is ArgumentException || ex is IOException ) {
+                MessageBox.Show(ex.Message);
+            }
             return false;
         }
 
@@ -109,6 +115,8 @@ namespace SetupBootstrapper {
 
         private void dirBox_GotMouseCapture(object sender, MouseEventArgs e) {
 
+            // A click into a box that holds typed text keeps the text and the caret where it lands.
+            if ( dirBox.Text != customDir.TargetDirectory ) return;
             dirBox.Text = customDir.TargetDirectory;
             dirBox.Select(dirBox.Text.Length, 0);
         }
@@ -172,7 +180,7 @@ namespace SetupBootstrapper {
                     dirBox.Text = customDir.TargetDirectory;
                 }
             }
-            // Not reached if ShowDialog or checkDiskSpace throws.
+            // Not reached if ShowDialog throws.
             folderDialog.Dispose();
         }
     }

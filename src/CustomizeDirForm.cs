@@ -73,7 +73,8 @@ namespace SetupBootstrapper
             textbox.Visible = true;
             textbox.Leave += new EventHandler(textbox_Leave);
             textbox.Enter += new EventHandler(textbox_Enter);
-            textbox.Click += new EventHandler(textbox_Enter);
+            // A click into a box that holds typed text keeps the text and the caret where it lands.
+            textbox.Click += (sender, e) => { if (textbox.Text == customDir.TargetDirectory) textbox_Enter(sender, e); };
             textbox.VisibleChanged+= new EventHandler(textbox_VisibleChanged);
             textbox.Enabled = true;
             textbox.Text = TextBoxText();
@@ -169,14 +170,23 @@ namespace SetupBootstrapper
         /// </summary>
         private bool checkDiskSpace(string path)
         {
-            DriveInfo info = new DriveInfo(path);
-            if ((info.TotalFreeSpace) > (customDir.GetCost(path)))
+            try
             {
-                return true;
+                DriveInfo info = new DriveInfo(path);
+                if ((info.TotalFreeSpace) > (customDir.GetCost(path)))
+                {
+                    return true;
+                }
+                else
+                {
+                    MessageBox.Show(string.Format(rm.GetString("outOfDiskspaceText"), Util.ToFuzzyByteString((info.TotalFreeSpace - customDir.GetCost(path)) * (-1), rm)));
+                }
             }
-            else
+            // An empty, relative or network path names no drive, and a missing or unready drive
+            // has no free space to read: the path is refused with the reason.
+            catch (Exception ex) when (ex is ArgumentException || ex is IOException)
             {
-                MessageBox.Show(string.Format(rm.GetString("outOfDiskspaceText"), Util.ToFuzzyByteString((info.TotalFreeSpace - customDir.GetCost(path)) * (-1), rm)));
+                MessageBox.Show(ex.Message);
             }
             return false;
         }
