@@ -1274,6 +1274,7 @@ namespace SetupBootstrapper
             setup.CopyDocumentsToTemp();
             DiskChange_Form media_DiskChange_Form = new DiskChange_Form(rm, packageName, volumeLabel, driveLetter, toBitmap(diskPicture));
             media_DiskChange_Form.ShowDialog(this);
+            media_DiskChange_Form.Dispose();
             switch (media_DiskChange_Form.Result)
             {
                 case DialogResult.OK:
@@ -1354,6 +1355,7 @@ namespace SetupBootstrapper
 						// Below the threshold nothing is drawn, and progressInc keeps accumulating
 						// until the threshold is passed.
 						if (progressInc < minProgress) break;
+						increment = progressInc;
 						progressInc = 0;
                         // Value must stay within Maximum or the ProgressBar throws, so an
                         // increment that would overshoot is dropped.
@@ -1641,6 +1643,8 @@ namespace SetupBootstrapper
         /// </summary>
         private void selectNextCustomSelection(bool back)
         {
+            // With no package rows there is nothing to move to.
+            if (customSelections.Count == 0) return;
             int selectedCustomSelection = 0;
             foreach (CustomSelectionForm form in customSelections)
             {
