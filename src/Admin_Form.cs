@@ -634,7 +634,8 @@ namespace SetupBootstrapper
 
             // The install list is rebuilt each time the install panel is shown, so it reflects the
             // current selections.
-            foreach (Control c in pn_installationList.Controls)
+            // A copy is walked: each Dispose removes the control from the panel.
+            foreach (Control c in pn_installationList.Controls.Cast<Control>().ToList())
             {
                 c.Dispose();
             }
@@ -719,6 +720,7 @@ namespace SetupBootstrapper
             DiskChange_Form form = new DiskChange_Form(rm, packageName, volumeLabel, driveLetter, diskPicture == null ? null : new Bitmap(diskPicture.UriSource.LocalPath));
             form.ShowDialog(this);
             DialogResult result = form.Result;
+            form.Dispose();
             if (result == DialogResult.OK)
             {
                 return true;
@@ -736,7 +738,8 @@ namespace SetupBootstrapper
             {
                 // Keeps only the text after the last separator; the 2 skipped characters are the
                 // length of both ". " and "。 ".
-                message = message.Substring(message.LastIndexOf(messageSplit) + 2);
+                if (message.Contains(messageSplit))
+                    message = message.Substring(message.LastIndexOf(messageSplit) + 2);
                 message = message.Replace('>', ' ');
                 if (message != "")
                 {
@@ -799,6 +802,7 @@ namespace SetupBootstrapper
                             // minProgress, which cuts down on repaints.
                             if (progressInc >= minProgress)
                             {
+                                inc = progressInc;
                                 progressInc = 0;
                                 // Both bars move only while they stay within their Maximum, so
                                 // setting Value never throws.
@@ -871,7 +875,6 @@ namespace SetupBootstrapper
             graphics.DrawLine(pen, new Point(0, cb_batchFiles.Location.Y + 30), new Point(this.Width - 10, cb_batchFiles.Location.Y + 30));
             graphics.DrawLine(pen, new Point(0, tb_NetworkLocation.Location.Y + 35), new Point(this.Width - 10, tb_NetworkLocation.Location.Y + 35));
             pen.Dispose();
-            graphics.Dispose();
 
         }
 	}
