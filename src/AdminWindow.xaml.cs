@@ -554,7 +554,7 @@ namespace SetupBootstrapper
 					  }
 					  // Scrolls the list so the active row sits about 20 px below the top, at 120
 					  // px per second.
-					  var relativePoint = pb_currentProgress.TranslatePoint(new Point(0, 0), gd_installationList);
+					  var relativePoint = pb_currentProgress.TranslatePoint(new Point(0, 0), sv_installationList);
 					  shiftScrollViever(sv_installationList,
 						  relativePoint.Y - 20, 120);
 
@@ -630,8 +630,8 @@ namespace SetupBootstrapper
 			}
 
 			// Time follows from the clamped distance at a constant speed, so 240 px at 120 px/s
-			// takes 2 s. A negative distance gives a negative time, and the scroll then finishes
-			// on the first frame.
+			// takes 2 s. A negative distance gives a negative time, and the scroll then jumps to
+			// the destination on the first frame.
 			var animationTime = distance / speed;
 			var startTime = DateTime.Now;
 
@@ -639,13 +639,12 @@ namespace SetupBootstrapper
 			renderHandler = (sender, args) =>
 			{
 				var deltaTime = (DateTime.Now - startTime).TotalSeconds;
-				// After unsubscribing, the handler still runs the linear step below on this frame.
-				// That step uses the unclamped position, so the final offset is set by
-				// ScrollViewer limits.
+				// The last frame sets the clamped destination and ends the scroll.
 				if (deltaTime >= animationTime)
 				{
 					target.ScrollToVerticalOffset(destinationOffset);
 					System.Windows.Media.CompositionTarget.Rendering -= renderHandler;
+					return;
 				}
 				target.ScrollToVerticalOffset(startOffset + deltaTime * speed);
 			};
@@ -773,8 +772,7 @@ namespace SetupBootstrapper
 			if (pn_AdminInstall.IsVisible)
 			{
 				// The execute list is rebuilt every time the install panel appears, which also
-				// replaces packagesToExecute. Row definitions are not cleared with the children,
-				// so rows pile up after going Back and Next.
+				// replaces packagesToExecute.
 				createExecuteList();
 				if (btn_AdminNext != null &&  rm != null)
 				{
@@ -798,6 +796,7 @@ namespace SetupBootstrapper
 		{
 			int row_count = 0;
 			gd_installationList.Children.Clear();
+			gd_installationList.RowDefinitions.Clear();
 			if(cb_intune.IsChecked == true)
 			{
 				// In Intune mode one row stands for the whole preparation, and packagesToExecute
@@ -1003,12 +1002,12 @@ namespace SetupBootstrapper
 							  {
 								  double val2 = Convert.ToDouble(messages[3]);
 								  progressInc += val2;
-								  // Small increments are collected in progressInc and the
-								  // collected total is reset at the threshold. Only the latest
-								  // val2 is applied to the bars, so the bars can lag behind the
-								  // real total.
+								  // Small increments are collected in progressInc, and at the
+								  // threshold the collected total is applied to the bars and
+								  // reset.
 								  if (progressInc >= minProgress)
 								  {
+									  val2 = progressInc;
 									  progressInc = 0d;
 									  // Each add is skipped if it would pass the bar's Maximum, so
 									  // the value never exceeds it.
