@@ -143,9 +143,9 @@ namespace SetupBootstrapper
       // inside the panel.
       System.Drawing.Rectangle rect = new System.Drawing.Rectangle(0, 0, selectionPanel.Width - 1, selectionPanel.Height - 1);
       // A 90° angle gives a vertical gradient, white at the top.
-      System.Drawing.Brush gradientBrush = new System.Drawing.Drawing2D.LinearGradientBrush(rect, System.Drawing.Color.White, System.Drawing.SystemColors.GradientActiveCaption, 90f, true);
-
-      drawRoundRect(e.Graphics, new System.Drawing.Pen(System.Drawing.SystemColors.ActiveCaption), gradientBrush, rect, 3);
+      using (System.Drawing.Brush gradientBrush = new System.Drawing.Drawing2D.LinearGradientBrush(rect, System.Drawing.Color.White, System.Drawing.SystemColors.GradientActiveCaption, 90f, true))
+      using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.SystemColors.ActiveCaption))
+        drawRoundRect(e.Graphics, pen, gradientBrush, rect, 3);
     }
 
     /// <summary>
