@@ -110,6 +110,8 @@ namespace SetupBootstrapper
                 StreamReader infoFileReader = new StreamReader(infoFile, Encoding.UTF8);
 
                 string delimiter = ": ";
+                // Disposed also when a line without the delimiter makes a Split index throw.
+                using (infoFileReader)
                 while (!infoFileReader.EndOfStream)
                 {
                     // The lines are lowercased, so the keys are matched without regard to case,
