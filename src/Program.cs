@@ -51,7 +51,7 @@ namespace SetupBootstrapper
         [STAThread]
         static void Main(String[] args)
         {
-            var displayedText = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            var baseDir = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
             bool silent = false;
             bool admin = false;
             bool help = false;
@@ -85,9 +85,9 @@ namespace SetupBootstrapper
                 }
                 else
                 {
-                    // Any other first argument replaces the executable folder as the text passed
+                    // Any other first argument replaces the executable folder as the base dir passed
                     // on to the interactive setup.
-                    displayedText = args[0];
+                    baseDir = args[0];
                 }
 
                 foreach(var arg in args)
@@ -112,7 +112,7 @@ namespace SetupBootstrapper
                         // calling shell. Without it, a Windows Forms process has no console to
                         // write to.
                         AttachConsole(ATTACH_PARENT_PROCESS);
-                        new RunSilent(displayedText, architecture, uninstall, allusers);
+                        new RunSilent(baseDir, architecture, uninstall, allusers);
                     }
                     else if (help)
                     {
@@ -132,7 +132,7 @@ namespace SetupBootstrapper
                     }
                     else
                     {
-                        new SetupBootstrapper.RunApp(displayedText, admin, "");
+                        new SetupBootstrapper.RunApp(baseDir, admin, "");
                     }
                 }
             }
