@@ -31,16 +31,15 @@ namespace SetupBootstrapper
 		{
 			get
 			{
-				List<string> list = new List<string>();
-				list.Add("bootstrap.exe");
-				list.Add("Additional Content\\bootstrap.exe");
-				list.Add("Additional Content\\Installer Data\\bootstrap.exe");
-				foreach (string current in list)
+				List<string> candidates = new List<string>();
+				candidates.Add("bootstrap.exe");
+				candidates.Add("Additional Content\\bootstrap.exe");
+				candidates.Add("Additional Content\\Installer Data\\bootstrap.exe");
+				foreach (string candidate in candidates)
 				{
-					if (File.Exists(Path.Combine(this.baseDir, current)))
+					if (File.Exists(Path.Combine(this.baseDir, candidate)))
 					{
-						string result = Path.Combine(this.baseDir, current);
-						return result;
+						return Path.Combine(this.baseDir, candidate);
 					}
 				}
 				return "";
@@ -53,14 +52,14 @@ namespace SetupBootstrapper
 			// return means the wizard opens in this process.
 			if (this.config.Media.Count >= 1)
 			{
-				string text = Application.ExecutablePath;
-				DriveInfo driveInfo = new DriveInfo(text);
+				string exePath = Application.ExecutablePath;
+				DriveInfo driveInfo = new DriveInfo(exePath);
 				// When running from under the temp folder, the wizard always opens instead of the
 				// helper.
-				bool flag = text.Contains(Path.GetTempPath());
-				if (driveInfo.DriveType == DriveType.CDRom && !string.IsNullOrEmpty(this.bootstrap) && !flag)
+				bool runsFromTemp = exePath.Contains(Path.GetTempPath());
+				if (driveInfo.DriveType == DriveType.CDRom && !string.IsNullOrEmpty(this.bootstrap) && !runsFromTemp)
 				{
-					return text;
+					return exePath;
 				}
 			}
 			return "";
