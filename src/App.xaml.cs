@@ -242,13 +242,13 @@ namespace SetupBootstrapper
                         // Attaching to the parent console makes Console output from this windowed
                         // process appear in the console that started it.
                         AttachConsole(ATTACH_PARENT_PROCESS);
-                        RunSilent silentWindow = new RunSilent(options);
+                        new RunSilent(options);
                     }
                     else if (externalXML)
                     {
                         // Reached only when not silent. It builds the result XML in the directory
                         // given by --installerDir.
-                        RunSilent silentWindow = new RunSilent(options.baseDir, options.platform, xmlpath);
+                        new RunSilent(options.baseDir, options.platform, xmlpath);
                     }
                     else if (help)
                     {
@@ -275,7 +275,7 @@ namespace SetupBootstrapper
                     }
                     else
                     {
-                        RunApp window1 = new RunApp(options.baseDir, admin, options.artifactInfoFile);
+                        new RunApp(options.baseDir, admin, options.artifactInfoFile);
                     }
 
                     // Shutdown is only requested here for non-silent runs, after the chosen
