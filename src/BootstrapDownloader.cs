@@ -38,7 +38,7 @@ namespace SetupBootstrapper
         public event downloadReady DownloadReady;
 
         private int counter = 0;
-        private Process bootstrapProgress = null;
+        private Process bootstrapProcess = null;
 
         private List<DownloadPackage> downloadPackages = null;
 
@@ -163,15 +163,15 @@ namespace SetupBootstrapper
             {
                 if (!String.IsNullOrEmpty(downloadFolder))
                 {
-                    bootstrapProgress = new Process();
-                    bootstrapProgress.StartInfo.WorkingDirectory = Path.GetDirectoryName(bootstrapDownloader);
-                    bootstrapProgress.StartInfo.FileName = bootstrapDownloader;
+                    bootstrapProcess = new Process();
+                    bootstrapProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(bootstrapDownloader);
+                    bootstrapProcess.StartInfo.FileName = bootstrapDownloader;
                     // The platform passed to the bootstrap downloader is always win32, whatever
                     // selectedPlatform holds; the selected platform reaches only the package
                     // downloader input.
-                    bootstrapProgress.StartInfo.Arguments = "BootstrapDownloader --platform win32 --artifactFolder \"" + downloadFolder + "\"";
-                    bootstrapProgress.StartInfo.CreateNoWindow = true;
-                    bootstrapProgress.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                    bootstrapProcess.StartInfo.Arguments = "BootstrapDownloader --platform win32 --artifactFolder \"" + downloadFolder + "\"";
+                    bootstrapProcess.StartInfo.CreateNoWindow = true;
+                    bootstrapProcess.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
                     try
                     {
                         // The stopwatch measures the time since the last heartbeat. Its first
@@ -179,8 +179,8 @@ namespace SetupBootstrapper
                         // still killed after the timeout.
                         bootstrapResponse = new Stopwatch();
                         bootstrapResponse.Start();
-                        bootstrapProgress.Start();
-                        bootstrapProgress.WaitForExit();
+                        bootstrapProcess.Start();
+                        bootstrapProcess.WaitForExit();
                     }
                     catch (Exception)
                     {
@@ -203,9 +203,9 @@ namespace SetupBootstrapper
                 bootstrapTimer.Enabled = false;
                
                 bootstrapResponse.Stop();
-                if (bootstrapProgress != null)
-                    bootstrapProgress.Dispose();
-                bootstrapProgress = null;
+                if (bootstrapProcess != null)
+                    bootstrapProcess.Dispose();
+                bootstrapProcess = null;
 
                 DownloadState state = bootstrapResult;
                 // Package download runs only when bootstrap succeeded and reported an existing
@@ -237,22 +237,22 @@ namespace SetupBootstrapper
             // file is then missing, so the outcome is Failed.
             if(writePackageDownloaderInput())
             {
-                Process packageDownloadProgress = new Process();
-                packageDownloadProgress.StartInfo.WorkingDirectory = Path.GetDirectoryName(packageDownloader);
-                packageDownloadProgress.StartInfo.FileName = packageDownloader;
-                packageDownloadProgress.StartInfo.Arguments = "--configurationFile \"" + Path.Combine(downloadFolder, "PackageDownloaderInput.xml") +
+                Process packageDownloadProcess = new Process();
+                packageDownloadProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(packageDownloader);
+                packageDownloadProcess.StartInfo.FileName = packageDownloader;
+                packageDownloadProcess.StartInfo.Arguments = "--configurationFile \"" + Path.Combine(downloadFolder, "PackageDownloaderInput.xml") +
                     "\" --artifactFolder \"" + downloadFolder + "\"";
 
                 try
                 {
-                    packageDownloadProgress.Start();
-                    packageDownloadProgress.WaitForExit();
+                    packageDownloadProcess.Start();
+                    packageDownloadProcess.WaitForExit();
                 }
                 catch (Exception)
                 {
                     // After a start failure there is no result file, so Failed is reported below.
                 }
-                packageDownloadProgress.Dispose();
+                packageDownloadProcess.Dispose();
             }
 
             if(packageDownloaderResult == true)
@@ -382,11 +382,11 @@ namespace SetupBootstrapper
 
         public void CancelDownload()
         {
-            if (bootstrapProgress != null && !bootstrapProgress.HasExited)
+            if (bootstrapProcess != null && !bootstrapProcess.HasExited)
             {
                 // Only the bootstrap process can be cancelled; the package downloader is a local
                 // and is not reachable here.
-                bootstrapProgress.Kill();
+                bootstrapProcess.Kill();
             }
         }
 
