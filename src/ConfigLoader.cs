@@ -938,29 +938,29 @@ namespace SetupBootstrapper
                                 }
                                 break;
                             case "CopyFolder":
-                                string cLibName = "";
-                                string cName = "";
-                                string cFolder = "";
+                                string copyPackage = "";
+                                string copyTarget = "";
+                                string copySource = "";
                                 while (reader.MoveToNextAttribute())
                                 {
                                     switch (reader.Name)
                                     {
                                         case "source":
-                                            cFolder = reader.Value;
+                                            copySource = reader.Value;
                                             break;
                                         case "package":
-                                            cLibName = reader.Value;
+                                            copyPackage = reader.Value;
                                             break;
                                         case "target":
-                                            cName = reader.Value;
+                                            copyTarget = reader.Value;
                                             break;
                                     }
                                 }
                                 // A CopyFolder entry needs all three attributes: source, package
                                 // and target.
-                                if ((!string.IsNullOrEmpty(cFolder)) && (!string.IsNullOrEmpty(cName)) && (!string.IsNullOrEmpty(cLibName)))
+                                if ((!string.IsNullOrEmpty(copySource)) && (!string.IsNullOrEmpty(copyTarget)) && (!string.IsNullOrEmpty(copyPackage)))
                                 {
-                                    copyFolders.Add(new CopyFolder(cLibName, cName, cFolder));
+                                    copyFolders.Add(new CopyFolder(copyPackage, copyTarget, copySource));
                                 }
                                 break;
                             case "postrun":
