@@ -30,17 +30,17 @@ namespace SetupBootstrapper.Includes{
         /// </summary>
         private List<string> artifactFolders{
             get{
-                var tmp = new List<string>();
+                var folders = new List<string>();
                 foreach(DownloadedPackage downloadedPackage in this.downloadedPackages){
                     string folder = Path.GetDirectoryName(downloadedPackage.PackageFile);
-                    if(Directory.Exists(folder) && !tmp.Contains(folder))
-                        tmp.Add(Path.GetDirectoryName(downloadedPackage.PackageFile));
+                    if(Directory.Exists(folder) && !folders.Contains(folder))
+                        folders.Add(Path.GetDirectoryName(downloadedPackage.PackageFile));
                 }
                 if(!string.IsNullOrEmpty(this.xmlPath)){
-                    if(!tmp.Contains(Path.GetDirectoryName(this.xmlPath)))
-                        tmp.Add(Path.GetDirectoryName(this.xmlPath));
+                    if(!folders.Contains(Path.GetDirectoryName(this.xmlPath)))
+                        folders.Add(Path.GetDirectoryName(this.xmlPath));
                 }
-                return tmp;
+                return folders;
             }
         }
 
@@ -63,8 +63,7 @@ namespace SetupBootstrapper.Includes{
                             reader.XmlResolver = null;
                             string currentElement = "";
                             while(reader.Read()){
-                                XmlNodeType nType = reader.NodeType;
-                                switch(nType){
+                                switch(reader.NodeType){
                                     case XmlNodeType.Element:
                                         switch(reader.Name){
                                             case "installer-infos":
@@ -156,13 +155,13 @@ namespace SetupBootstrapper.Includes{
         /// extension must include the dot, for example ".msi".
         /// </summary>
         public List<string> GetPackages(string extension){
-            var retVal = new List<string>();
+            var packageFiles = new List<string>();
             foreach(DownloadedPackage package in this.downloadedPackages){
                 if(Path.GetExtension(package.PackageFile).ToLower() == extension.ToLower()){
-                    retVal.Add(package.PackageFile);
+                    packageFiles.Add(package.PackageFile);
                 }
             }
-            return retVal;
+            return packageFiles;
         }
         
         public void UnpackPackages(){
@@ -176,13 +175,13 @@ namespace SetupBootstrapper.Includes{
         /// condition. Packages without the parameter are never listed, whatever the condition.
         /// </summary>
         public List<string> ParameterList(PackageParameter parameter, bool condition){
-           var retVal = new List<string>();
+           var fileNames = new List<string>();
            foreach(DownloadedPackage package in this.downloadedPackages){
                 if(package.IsParameterAvailable(parameter) && package.IsParameterTrue(parameter) == condition){
-                    retVal.Add(Path.GetFileName(package.PackageFile));
+                    fileNames.Add(Path.GetFileName(package.PackageFile));
                 }
             } 
-            return retVal;
+            return fileNames;
         }
 
         /// <summary>
@@ -283,8 +282,8 @@ namespace SetupBootstrapper.Includes{
         /// </summary>
         public void Dispose(){
             try{
-                foreach(DownloadedPackage downloadedPacgage in this.downloadedPackages){
-                    downloadedPacgage.Dispose();
+                foreach(DownloadedPackage downloadedPackage in this.downloadedPackages){
+                    downloadedPackage.Dispose();
                 }
                 if(!string.IsNullOrEmpty(this.xmlPath)){
                     File.Delete(this.xmlPath);
