@@ -52,11 +52,11 @@ namespace SetupBootstrapper.Includes{
                 zipPackage.Unpack(targetFolder);
                 try{File.Delete(this.packageFile);}catch(Exception){}
                 string[] installers = Util.GetFilesFromFolder(targetFolder, "*.msi|*.msp", false);
-                string[] retVal = installers.Where(path => !Util.isUnixHidden(path)).ToArray();
-                if(retVal != null && retVal.Length > 0){
+                string[] visibleInstallers = installers.Where(path => !Util.isUnixHidden(path)).ToArray();
+                if(visibleInstallers != null && visibleInstallers.Length > 0){
                     // Only the first installer found is kept. Others in the archive are copied
                     // along with the folder but never referenced.
-                    this.packageFile = retVal[0];
+                    this.packageFile = visibleInstallers[0];
                     return true;
                 }  
             }   
