@@ -52,30 +52,30 @@ namespace SetupBootstrapper
                 case InstallMessage.OutOfDiskSpace:
                     // The engine's button, icon and default-button values are cast straight onto
                     // the Windows Forms enums, so their numbers must match.
-                    DialogResult result = System.Windows.Forms.MessageBox.Show(message,
+                    DialogResult diskSpaceResult = System.Windows.Forms.MessageBox.Show(message,
                     Name, (System.Windows.Forms.MessageBoxButtons)buttons, (System.Windows.Forms.MessageBoxIcon)icon, (System.Windows.Forms.MessageBoxDefaultButton)defaultButton);
-                    if (result == DialogResult.Cancel)
+                    if (diskSpaceResult == DialogResult.Cancel)
                         return MessageResult.Cancel;
-                    if (result == DialogResult.OK)
+                    if (diskSpaceResult == DialogResult.OK)
                         return MessageResult.OK;
-                    if (result == DialogResult.Ignore)
+                    if (diskSpaceResult == DialogResult.Ignore)
                         return MessageResult.Ignore;
 
                     // Any other button, such as Retry or Abort, falls through and is answered with
                     // OK, or Cancel if cancelling.
                     break;
                 case InstallMessage.User:
-                    DialogResult result2 = System.Windows.Forms.MessageBox.Show(message,
+                    DialogResult userResult = System.Windows.Forms.MessageBox.Show(message,
                     Name, (System.Windows.Forms.MessageBoxButtons)buttons, (System.Windows.Forms.MessageBoxIcon)icon, (System.Windows.Forms.MessageBoxDefaultButton)defaultButton);
-                    if (result2 == DialogResult.Cancel)
+                    if (userResult == DialogResult.Cancel)
                         return MessageResult.Cancel;
-                    if (result2 == DialogResult.OK)
+                    if (userResult == DialogResult.OK)
                         return MessageResult.OK;
-                    if (result2 == DialogResult.Ignore)
+                    if (userResult == DialogResult.Ignore)
                         return MessageResult.Ignore;
-                    if (result2 == DialogResult.Yes)
+                    if (userResult == DialogResult.Yes)
                         return MessageResult.Yes;
-                    if (result2 == DialogResult.No)
+                    if (userResult == DialogResult.No)
                         return MessageResult.No;
 
                     break;
@@ -104,11 +104,11 @@ namespace SetupBootstrapper
                     }
                     else
                     {
-                        var result3 = System.Windows.Forms.MessageBox.Show(message,
+                        var errorResult = System.Windows.Forms.MessageBox.Show(message,
                         Name, (System.Windows.Forms.MessageBoxButtons)buttons, (System.Windows.Forms.MessageBoxIcon)icon, (System.Windows.Forms.MessageBoxDefaultButton)defaultButton);
                         // Only OK maps to Error; other buttons fall through and the engine gets OK
                         // or Cancel.
-                        if (result3 == DialogResult.OK)
+                        if (errorResult == DialogResult.OK)
                             return MessageResult.Error;
                     }
 
