@@ -116,24 +116,24 @@ namespace SetupBootstrapper
                 {
                     // The lines are lowercased, so the keys are matched without regard to case,
                     // and the parsed default path is lowercase too.
-                    string l = infoFileReader.ReadLine().ToLower();
-                    if (l.Contains("bytes required:"))
+                    string line = infoFileReader.ReadLine().ToLower();
+                    if (line.Contains("bytes required:"))
                     {
-                        reportedDiskSpace = Util.Convert2Long(l.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)[1]);
+                        reportedDiskSpace = Util.Convert2Long(line.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)[1]);
                     }
                     // A later "install file count" line can override an earlier Newer state. The
                     // last matching line decides the state.
-                    if (l.Contains("update file count:"))
+                    if (line.Contains("update file count:"))
                     {
-                        int count = Util.Convert2Int(l.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)[1]);
+                        int count = Util.Convert2Int(line.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)[1]);
                         if (count > 0)
                         {
                             installState = State.Newer;
                         }
                     }
-                    else if (l.Contains("install file count:"))
+                    else if (line.Contains("install file count:"))
                     {
-                        int count = Util.Convert2Int(l.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)[1]);
+                        int count = Util.Convert2Int(line.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)[1]);
                         if (count > 0)
                         {
                             installState = State.Absent;
@@ -143,13 +143,13 @@ namespace SetupBootstrapper
                             installState = State.Same;
                         }
                     }
-                    if (l.Contains("default path:"))
+                    if (line.Contains("default path:"))
                     {
                         // The tool's default path is used only when none was configured or it is
                         // "default".
                         if (DefaultTargetPath.ToLower() == "default" || DefaultTargetPath == "")
                         {
-                            DefaultTargetPath = l.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)[1];
+                            DefaultTargetPath = line.Split(new string[] { delimiter }, StringSplitOptions.RemoveEmptyEntries)[1];
                         }
                     }
                 }
