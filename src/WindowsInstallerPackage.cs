@@ -30,7 +30,7 @@ namespace SetupBootstrapper
         protected Version version;
         protected bool defaultDisabled;
         protected List<CustomDir> customDirs;
-        private bool alreayUpgraded = false;
+        private bool alreadyUpgraded = false;
         private ProductInstallation oldVersionToUpgrade;
         protected List<CopyFolder> copyFolders;
         protected List<Pre_or_post_run> pre_or_post_runs;
@@ -341,7 +341,7 @@ namespace SetupBootstrapper
                             {
                                 alreadyInstalled = true;
                                 newProduct = p;
-                                alreayUpgraded = true;
+                                alreadyUpgraded = true;
                             }
                             else if (p.ProductVersion < this.version)
                             {
@@ -402,7 +402,7 @@ namespace SetupBootstrapper
                 {
                     // The installed product is a newer related product found by UpgradeCode, not
                     // this product code.
-                    if(alreayUpgraded)
+                    if(alreadyUpgraded)
                     {
                         return State.AlreadyUpgraded;
                     }
@@ -606,12 +606,12 @@ namespace SetupBootstrapper
         /// </summary>
         protected bool run_pre_or_post_runs(pre_or_post_run_type type)
         {
-            foreach (Pre_or_post_run pre in pre_or_post_runs)
+            foreach (Pre_or_post_run run in pre_or_post_runs)
             {
-                if (pre.Type == type)
+                if (run.Type == type)
                 {
-                    pre.ReportError += reportError;
-                    if (!pre.Run(this, installLog))
+                    run.ReportError += reportError;
+                    if (!run.Run(this, installLog))
                     {
                         return false;
                     }
