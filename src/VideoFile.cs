@@ -108,10 +108,10 @@ namespace SetupBootstrapper
                 // Splits on "_vol" so a name like "intro_vol40" gives 40; anything after a second
                 // "_vol" is ignored, and a name starting with "_vol" yields one entry, so no
                 // volume.
-                string[] erg = file.Split(new string[] { "_vol" }, StringSplitOptions.RemoveEmptyEntries);
-                if (erg.Length > 1 && Util.IsNumber(erg[1]))
+                string[] parts = file.Split(new string[] { "_vol" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length > 1 && Util.IsNumber(parts[1]))
                 {
-                    Volume = Convert.ToInt32(erg[1]);
+                    Volume = Convert.ToInt32(parts[1]);
                 }
             }
         }
