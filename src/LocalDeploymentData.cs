@@ -46,7 +46,7 @@ namespace SetupBootstrapper
         /// </summary>
         public string[] GetValidTransforms(PatchPackage patchPackage, MSIPackage msiPackage)
         {
-            System.Collections.ArrayList al = new System.Collections.ArrayList();
+            System.Collections.ArrayList validTransforms = new System.Collections.ArrayList();
 
             string transforms = patchPackage.SummaryInfo.LastSavedBy;
             // Both ';' and ':' separate transform names, so each name is checked on its own.
@@ -69,7 +69,7 @@ namespace SetupBootstrapper
 
                     if (isTransformValid(tempTransformFile, msiPackage))
                     {
-                        al.Add(entry);
+                        validTransforms.Add(entry);
                     }
                 }
                 finally
@@ -88,7 +88,7 @@ namespace SetupBootstrapper
                     }
                 }
             }
-            return (string[])al.ToArray(typeof(string));
+            return (string[])validTransforms.ToArray(typeof(string));
         }
 
         /// <summary>
