@@ -122,9 +122,9 @@ namespace SetupBootstrapper
                 {
                     // The content tool is run from the Library Manager folder under the admin path,
                     // e.g. C:\Admin\Library Manager\tool.exe for AdminTargetPath C:\Admin.
-                    string admin = "\"" + Path.Combine(lm.AdminTargetPath, "Library Manager", Path.GetFileName(lm.SLMBin)) + "\"";
+                    string adminTool = "\"" + Path.Combine(lm.AdminTargetPath, "Library Manager", Path.GetFileName(lm.SLMBin)) + "\"";
                     // Each entry ends with CRLF, so a non-empty result ends with a line break.
-                    lmBatchAddin += admin + " \"" + lm.AdminTargetPath + "\" -unattended -autoclose -supportold -copyto \"" + lm.DefaultTargetPath + "\"" + "\r\n";
+                    lmBatchAddin += adminTool + " \"" + lm.AdminTargetPath + "\" -unattended -autoclose -supportold -copyto \"" + lm.DefaultTargetPath + "\"" + "\r\n";
                 }
             }
             return lmBatchAddin.TrimEnd(Path.DirectorySeparatorChar);
@@ -176,10 +176,10 @@ namespace SetupBootstrapper
 		{
 			batchFile = Path.Combine(TargetPath, productName + "_install.bat");
 
-			string dep = "";
+			string allUsersProperty = "";
 			if ( AllUser )
 			{
-				dep = " ALLUSERS=1";
+				allUsersProperty = " ALLUSERS=1";
 			}
 
 			if ( File.Exists(batchFile) )
@@ -200,7 +200,7 @@ namespace SetupBootstrapper
                     { 
                         // /qr runs with reduced UI. With AllUser set, a line reads: msiexec /i
                         // "a.msi" /qr ALLUSERS=1.
-                        sw.WriteLine ( "msiexec /i \"" + f + "\" /qr" + dep);
+                        sw.WriteLine ( "msiexec /i \"" + f + "\" /qr" + allUsersProperty);
                     }
 
                     // This runs after every installer line, so the packages are copied once the
@@ -218,10 +218,10 @@ namespace SetupBootstrapper
 			batchFile = Path.Combine(TargetPath, productName + "_advertise.bat");
 
 			// /ju advertises for the current user and /jm for all users, giving /Ju or /Jm.
-			string dep = "u";
+			string userScope = "u";
 			if ( AllUser )
 			{
-				dep = "m";
+				userScope = "m";
 			}
 
 			if ( File.Exists( batchFile ) )
@@ -240,7 +240,7 @@ namespace SetupBootstrapper
                     // Contenu du fichier
                     foreach ( string f in filesToRun )
 					{
-                        sw.WriteLine ( "msiexec /J" + dep + " \"" + f + "\" /qr");
+                        sw.WriteLine ( "msiexec /J" + userScope + " \"" + f + "\" /qr");
 					}
 
                     sw.WriteLine ( lmBatch );
