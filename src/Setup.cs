@@ -243,9 +243,9 @@ namespace SetupBootstrapper
         /// </summary>
         public Dictionary<string, Request> ExecuteList()
         {
-            Dictionary<string, Request> list = new Dictionary<string, Request>();
-            packagesToRun().ForEach(p => list[p.Name] = p.Request);
-            return list;
+            Dictionary<string, Request> requests = new Dictionary<string, Request>();
+            packagesToRun().ForEach(p => requests[p.Name] = p.Request);
+            return requests;
         }
 
         public void SwitchUser(bool allusers)
