@@ -9,8 +9,8 @@ namespace SetupBootstrapper
   public class SelectionRect
   {
     private Panel selectionPanel;
-    private string text1;
-    private string text2;
+    private string nameText;
+    private string valueText;
     /// <summary>
     /// Controls only whether the gradient frame is drawn. The two texts are painted either way.
     /// </summary>
@@ -26,15 +26,15 @@ namespace SetupBootstrapper
     /// </summary>
     /// <param name="loc">The location of the rectangle element.</param>
     /// <param name="size">The size of the rectangle element.</param>
-    /// <param name="text1">Text that is drawn into the element's top-left corner</param>
-    /// <param name="text2">Text that is drawn into the element's top-right corner</param>
-    public SelectionRect(System.Drawing.Point loc, System.Drawing.Size size, string text1, string text2)
+    /// <param name="nameText">Text that is drawn into the element's top-left corner</param>
+    /// <param name="valueText">Text that is drawn into the element's top-right corner</param>
+    public SelectionRect(System.Drawing.Point loc, System.Drawing.Size size, string nameText, string valueText)
     {
 
       enabled = false;
 
-      this.text1 = text1;
-      this.text2 = text2;
+      this.nameText = nameText;
+      this.valueText = valueText;
 
       initPanels(loc, size);
     }
@@ -56,12 +56,12 @@ namespace SetupBootstrapper
     /// <summary>
     /// Updates the text strings.
     /// </summary>
-    /// <param name="upText1">The new text of text1.</param>
-    /// <param name="upText2">The new text of text2.</param>
-    public void UpdateText(string upText1, string upText2)
+    /// <param name="newNameText">The new text of nameText.</param>
+    /// <param name="newValueText">The new text of valueText.</param>
+    public void UpdateText(string newNameText, string newValueText)
     {
-      text1 = upText1;
-      text2 = upText2;
+      nameText = newNameText;
+      valueText = newValueText;
 
       // Refresh repaints right away rather than only invalidating the panel.
       selectionPanel.Refresh();
@@ -99,22 +99,22 @@ namespace SetupBootstrapper
       using (System.Drawing.Font smallFont = new
           System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular))
       {
-        System.Drawing.SizeF size = e.Graphics.MeasureString(text2, smallFont);
-        System.Drawing.SizeF size2 = e.Graphics.MeasureString(text1, smallFont);
-        // Room left for text1 after text2 takes the right edge. For example, a 200-wide panel with
-        // text2 50 wide leaves 150, with no gap between the two.
-        float maxlen = selectionPanel.Width - size.Width;
-        string name = text1;
+        System.Drawing.SizeF valueSize = e.Graphics.MeasureString(valueText, smallFont);
+        System.Drawing.SizeF nameSize = e.Graphics.MeasureString(nameText, smallFont);
+        // Room left for nameText after valueText takes the right edge. For example, a 200-wide panel with
+        // valueText 50 wide leaves 150, with no gap between the two.
+        float maxlen = selectionPanel.Width - valueSize.Width;
+        string name = nameText;
 
         // Each shortenString call returns a strictly shorter string, so the loop ends at the
         // latest when the name is empty.
-        while (size2.Width > maxlen && !string.IsNullOrEmpty(name))
+        while (nameSize.Width > maxlen && !string.IsNullOrEmpty(name))
         {
           name = shortenString(name);
-          size2 = e.Graphics.MeasureString(name, smallFont);
+          nameSize = e.Graphics.MeasureString(name, smallFont);
         }
         e.Graphics.DrawString(name, smallFont, System.Drawing.Brushes.Black, new System.Drawing.Point(2, 2));
-        e.Graphics.DrawString(text2, smallFont, System.Drawing.Brushes.Black, new System.Drawing.Point(selectionPanel.Width - (int)size.Width, 2));
+        e.Graphics.DrawString(valueText, smallFont, System.Drawing.Brushes.Black, new System.Drawing.Point(selectionPanel.Width - (int)valueSize.Width, 2));
       }
     }
     /// <summary>
