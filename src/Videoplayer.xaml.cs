@@ -18,7 +18,7 @@ namespace SetupBootstrapper
         private DispatcherTimer volumeControlTimer;
         private int volume;
         private bool activated;
-        private Point point;
+        private Point pressPoint;
         private bool volumeChanged;
         private bool readyToPlay;
         private String mediaFile;
@@ -94,13 +94,13 @@ namespace SetupBootstrapper
         private void updateSegments()
         {
             // Children run top to bottom, so the top rectangle is level 10. Volume 65 lights the
-            // lowest six: six green... (levels 1-5 green, 6 orange).
-            int tmp = volume / 10;
+            // lowest six (levels 1-5 green, 6 orange).
+            int volumeLevel = volume / 10;
             int i = 10;
 
             foreach (Rectangle rec in sp_segments.Children)
             {
-                if (tmp >= i)
+                if (volumeLevel >= i)
                 {   //Volume big enough, give active color
                     // Levels 9-10 red, 6-8 orange, 1-5 green.
                     if (i >= 9)
@@ -155,7 +155,7 @@ namespace SetupBootstrapper
                 // Drag distance in pixels times 2 becomes an absolute volume, not an offset:
                 // dragging 20 px up from the press point gives 40. Dragging down gives a negative
                 // value, clamped to 0.
-                double change = (double)(point.Y - Mouse.GetPosition(sp_segments).Y) * 2;
+                double change = (pressPoint.Y - Mouse.GetPosition(sp_segments).Y) * 2;
                 // Ignores moves of about 1 px or less so a plain click still counts as unchanged
                 // on release.
                 if ((change > 2f) || change < -2f)
@@ -171,7 +171,7 @@ namespace SetupBootstrapper
             // between marks it changed.
             volumeChanged = false;
             activated = true;
-            point = Mouse.GetPosition(sp_segments);
+            pressPoint = Mouse.GetPosition(sp_segments);
             // Capture keeps MouseMove and MouseUp coming when the pointer leaves the 16 px bar.
             Mouse.Capture(sp_segments);
         }
