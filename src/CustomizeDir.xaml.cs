@@ -130,7 +130,7 @@ namespace SetupBootstrapper {
 
                 // Only the last character is checked, on the assumption that text grows one
                 // keystroke at a time; a pasted invalid character in the middle is not removed.
-                int length = dirBox.Text.Length - 1;
+                int lastIndex = dirBox.Text.Length - 1;
 
                 // A leading blank clears the whole box, not just the blank.
                 if ( dirBox.Text[0] == ' ' ) {
@@ -138,9 +138,9 @@ namespace SetupBootstrapper {
                     return;
                 }
 
-                if ( Path.GetInvalidPathChars().Contains(dirBox.Text[length]) ) {
-                    dirBox.Text = dirBox.Text.Remove(length);
-                    dirBox.SelectionStart = length;
+                if ( Path.GetInvalidPathChars().Contains(dirBox.Text[lastIndex]) ) {
+                    dirBox.Text = dirBox.Text.Remove(lastIndex);
+                    dirBox.SelectionStart = lastIndex;
                 }
             }
         }
