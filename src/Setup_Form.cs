@@ -899,8 +899,8 @@ namespace SetupBootstrapper
             btn_Back.Enabled = false;
             // The licence RTF is an embedded resource chosen by language suffix, e.g.
             // "License_jpn.rtf" for "_jpn".
-            Stream ss = this.GetType().Module.Assembly.GetManifestResourceStream("SetupBootstrapper.Resources.License" + setup.LangSuffix + ".rtf");
-            using (ss) { rt_License.LoadFile(ss, RichTextBoxStreamType.RichText); }
+            Stream licenseStream = this.GetType().Module.Assembly.GetManifestResourceStream("SetupBootstrapper.Resources.License" + setup.LangSuffix + ".rtf");
+            using (licenseStream) { rt_License.LoadFile(licenseStream, RichTextBoxStreamType.RichText); }
             rt_License.LinkClicked += new LinkClickedEventHandler(rt_License_LinkClicked);
         }
         private void Setup_Form_Shown(Object sender, EventArgs e)
@@ -1557,7 +1557,7 @@ namespace SetupBootstrapper
         /// </summary>
         private List<Label> listLabel(Dictionary<string, Request> list, int y, bool includeState)
         {
-            List<Label> listLabel = new List<Label>();
+            List<Label> labels = new List<Label>();
             foreach (KeyValuePair<string, Request> pair in list)
             {
                 Label label = new Label();
@@ -1571,23 +1571,23 @@ namespace SetupBootstrapper
                 }
                 label.Font = new Font("Segoe UI", 9, FontStyle.Regular);
                 label.Size = new System.Drawing.Size(300, 20);
-                listLabel.Add(label);
+                labels.Add(label);
 
                 if (includeState)
                 {
-                    Label label2 = new Label();
-                    updateStatLabel(label2, pair.Value);
-                    label2.Name = pair.Key;
-                    label2.Location = new Point(330, y);
-                    label2.AutoSize = false;
-                    label2.Font = new Font("Segoe UI", 9, FontStyle.Regular);
-                    label2.Size = new System.Drawing.Size(200, 20);
-                    label2.BackColor = Color.Transparent;
-                    listLabel.Add(label2);
+                    Label stateLabel = new Label();
+                    updateStatLabel(stateLabel, pair.Value);
+                    stateLabel.Name = pair.Key;
+                    stateLabel.Location = new Point(330, y);
+                    stateLabel.AutoSize = false;
+                    stateLabel.Font = new Font("Segoe UI", 9, FontStyle.Regular);
+                    stateLabel.Size = new System.Drawing.Size(200, 20);
+                    stateLabel.BackColor = Color.Transparent;
+                    labels.Add(stateLabel);
                 }
                 y += 20;
             }
-            return listLabel;
+            return labels;
         }
         private void updateStatLabel(Label label, Request request)
         {
@@ -1940,17 +1940,17 @@ namespace SetupBootstrapper
                 label.AutoSize = true;
                 pn_Welcome.Controls.Add(label);
 
-                Label label2 = new Label();
+                Label conditionLabel = new Label();
                 if (condition == "!")
                 {
                     condition = rm.GetString("osConditionFailed");
                 }
-                label2.Text = condition;
-                label2.Location = new Point(30, 160);
-                label2.Font = new Font("Segoe UI", 9, FontStyle.Regular);
-                label2.BackColor = Color.Transparent;
-                label2.AutoSize = true;
-                pn_Welcome.Controls.Add(label2);
+                conditionLabel.Text = condition;
+                conditionLabel.Location = new Point(30, 160);
+                conditionLabel.Font = new Font("Segoe UI", 9, FontStyle.Regular);
+                conditionLabel.BackColor = Color.Transparent;
+                conditionLabel.AutoSize = true;
+                pn_Welcome.Controls.Add(conditionLabel);
                 // Next stays disabled, so the wizard cannot leave the welcome page.
                 btn_Next.Enabled = false;
             }
