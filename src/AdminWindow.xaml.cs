@@ -573,7 +573,7 @@ namespace SetupBootstrapper
 				  new ThreadStart(() =>
 				  {
 					  MessageBoxResult result = MessageBoxResult.Cancel;
-					  string sourceString = String.Format(rm.GetString(error), setup.Title);
+					  string errorTitle = String.Format(rm.GetString(error), setup.Title);
 					  // Only the 1603 branch lets the user choose. OK continues, while Cancel or
 					  // closing the box, like every other code, triggers the cancel flow through
 					  // the Cancel button.
@@ -585,10 +585,10 @@ namespace SetupBootstrapper
 					  }
 					  else if (errorCode == 1706)
 					  {
-						  string sourceString2 = String.Format(rm.GetString(message), productName, setup.Title);
+						  string errorText = String.Format(rm.GetString(message), productName, setup.Title);
 
-						  MessageBox.Show(this, sourceString2,
-							   sourceString,
+						  MessageBox.Show(this, errorText,
+							   errorTitle,
 							  MessageBoxButton.OK,
 							  MessageBoxImage.Error);
 
@@ -596,7 +596,7 @@ namespace SetupBootstrapper
 					  }
 					  else
 					  {
-						  MessageBox.Show(this, rm.GetString(message), sourceString,
+						  MessageBox.Show(this, rm.GetString(message), errorTitle,
 							MessageBoxButton.OK,
 							MessageBoxImage.Error);
 					  }
@@ -1000,24 +1000,24 @@ namespace SetupBootstrapper
 						  case "2":
 							  if ((messages[3] != "") && (messages.Length > 5))
 							  {
-								  double val2 = Convert.ToDouble(messages[3]);
-								  progressInc += val2;
+								  double increment = Convert.ToDouble(messages[3]);
+								  progressInc += increment;
 								  // Small increments are collected in progressInc, and at the
 								  // threshold the collected total is applied to the bars and
 								  // reset.
 								  if (progressInc >= minProgress)
 								  {
-									  val2 = progressInc;
+									  increment = progressInc;
 									  progressInc = 0d;
 									  // Each add is skipped if it would pass the bar's Maximum, so
 									  // the value never exceeds it.
-									  if (pb_currentProgress.Maximum >= (pb_currentProgress.Value + val2))
+									  if (pb_currentProgress.Maximum >= (pb_currentProgress.Value + increment))
 									  {
-										  pb_currentProgress.Value += val2;
+										  pb_currentProgress.Value += increment;
 									  }
-									  if ((pb_Complete.Value + (val2 / completeProgressFactor)) <= pb_Complete.Maximum)
+									  if ((pb_Complete.Value + (increment / completeProgressFactor)) <= pb_Complete.Maximum)
 									  {
-										  pb_Complete.Value += (val2 / completeProgressFactor);
+										  pb_Complete.Value += (increment / completeProgressFactor);
 									  }
 								  }
 							  }
@@ -1025,11 +1025,11 @@ namespace SetupBootstrapper
 						  case "8":
 							  if ((messages[3] != "") && (messages.Length > 5))
 							  {
-								  double val = Convert.ToDouble(messages[3]);
-								  double diff = val - pb_currentProgress.Value;
-								  if (pb_currentProgress.Maximum >= (val))
+								  double position = Convert.ToDouble(messages[3]);
+								  double diff = position - pb_currentProgress.Value;
+								  if (pb_currentProgress.Maximum >= (position))
 								  {
-									  pb_currentProgress.Value = val;
+									  pb_currentProgress.Value = position;
 								  }
 								  // Only moves the overall bar while it stays within the end of the
 								  // current package's share, progressCount * progressIncStep.
@@ -1120,16 +1120,16 @@ namespace SetupBootstrapper
 
 		private void btn_intuneOptions_Click(object sender, RoutedEventArgs e)
 		{
-			IntuneOptionsWindow abw = new IntuneOptionsWindow(rm, intune_win,intune_json, networkLocation, setup.MainMsiPackage != null);
-			abw.Owner = this;
-			abw.ShowDialog();
-			abw.Close();
+			IntuneOptionsWindow intuneWindow = new IntuneOptionsWindow(rm, intune_win,intune_json, networkLocation, setup.MainMsiPackage != null);
+			intuneWindow.Owner = this;
+			intuneWindow.ShowDialog();
+			intuneWindow.Close();
 			// DialogResult can still be read after Close. The choices are kept only when
 			// confirmed.
-			if(abw.DialogResult == true)
+			if(intuneWindow.DialogResult == true)
 			{
-				intune_win = abw.cb_intune_win.IsChecked == true;
-				intune_json = abw.cb_intune_json.IsChecked == true;
+				intune_win = intuneWindow.cb_intune_win.IsChecked == true;
+				intune_json = intuneWindow.cb_intune_json.IsChecked == true;
 			}
 			// With both outputs off, Intune mode is pointless, so the checkbox is cleared. That
 			// also re-enables the selections through the Unchecked handler.
