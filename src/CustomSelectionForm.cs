@@ -184,9 +184,9 @@ namespace SetupBootstrapper
             else if (package is MSIGroup)
             {
                 MSIGroup package = this.package as MSIGroup;
-                foreach (MSIPackage superPackage in package.MsiPackages(platform))
+                foreach (MSIPackage memberPackage in package.MsiPackages(platform))
                 {
-                    description = description + superPackage.Name + " " + rm.GetString("versionLabel") + " " + packageVersion(superPackage) + "\n";
+                    description = description + memberPackage.Name + " " + rm.GetString("versionLabel") + " " + packageVersion(memberPackage) + "\n";
                 }
             }
             return description;
