@@ -14,7 +14,7 @@ namespace SetupBootstrapper {
             this.InitializeComponent();
             lb_Disk_Insert.Content = rm.GetString("lb_Disk_Insert");
             lb_Disk_Name.Content = volumeName;
-            // Kept from the constructor but not read in the code shown here.
+            // Kept from the constructor but never read.
             this.driveLetter = driveLetter;
 
             // With no picture, the image keeps its empty source and the layout keeps its fixed
